@@ -1,0 +1,9 @@
+using System;
+
+namespace NasuniMonitor
+{
+    public interface ITime
+    {
+        DateTime UtcNow { get; set; }
+    }
+}
