@@ -10,16 +10,12 @@ namespace Dalsanor.Common
         private const string ExceptionKeyFormat = "{0}: {1} ({2})";
         private const string ExceptionValueFormat = "{0}: {1}/{2} ({3})";
 
-        /// <summary>
-        /// Parameter names do not match their order: callers pass the function name first, so it
-        /// lands in the key path slot.
-        /// </summary>
-        public ERegistryUtilitiesWarning(string keypath, string message, string funcName)
+        public ERegistryUtilitiesWarning(string funcName, string keypath, string message)
             : base(string.Format(ExceptionKeyFormat, funcName, keypath, message))
         {
         }
 
-        public ERegistryUtilitiesWarning(string keypath, string valuename, string message, string funcName)
+        public ERegistryUtilitiesWarning(string funcName, string keypath, string valuename, string message)
             : base(string.Format(ExceptionValueFormat, funcName, keypath, valuename, message))
         {
         }

@@ -342,7 +342,7 @@ namespace Dalsanor.Common
               }
               if(parentKey == null)
                   throw new ERegistryUtilitiesWarning("RenameSubKey", sourceKeyPath, "Target key does not exist");
-              return RenameSubKey(parentKey, outKeyName, newSubKeyName, createIfNotExist);
+              return RenameSubKey(parentKey, outKeyName, newSubKeyName, createIfNotExist, View);
           }
         }
 
@@ -374,9 +374,12 @@ namespace Dalsanor.Common
                 RegistryKey destinationKey = (view == RegistryView.Default) ? parentKey.CreateSubKey(newSubKeyName) : parentKey.CreateSubKey(newSubKeyName, view);
                 if (sourceKey != null)
                 {
-                    CopyRegistryKey(sourceKey, destinationKey);
+                    CopyRegistryKey(sourceKey, destinationKey, view);
 
-                    parentKey.DeleteSubKeyTree(subKeyName);
+                    if (view == RegistryView.Default)
+                        parentKey.DeleteSubKeyTree(subKeyName);
+                    else
+                        parentKey.DeleteSubKeyTree(subKeyName, view);
                 }
 
                 return destinationKey;
@@ -432,7 +435,7 @@ namespace Dalsanor.Common
                 if (destination == null)
                     throw new ERegistryUtilitiesWarning("CopyRegistryKey", destinationKey, "Can't create registry key");
                 
-                bRet = CopyRegistryKey(source, destination);
+                bRet = CopyRegistryKey(source, destination, View);
             }
             if (bRet && deleteOldKey)
                 DeleteRegistryKey(sourceKey);
