@@ -1,6 +1,6 @@
 using Dalsanor.Common;
 
-namespace Configuration.Monitor
+namespace MonitorService.Model
 {
     /// <summary>
     /// Reads typed values out of an IParamsDictionary, falling back to the given default when a key
@@ -22,12 +22,15 @@ namespace Configuration.Monitor
         public static bool GetBoolValueOrDefault(this IParamsDictionary dict, string keyName, bool defValue)
         {
             var val = dict.GetValueOrDefault(keyName, defValue.ToString());
-            // Only the exact upper-case texts "OFF" and "ON" are recognised; "on", "True" or "1"
-            // all fall through to defValue.
+            // "OFF" and "ON" are the INI's own texts; "True" and "False" (any case), as the
+            // Settings examples write them, are read too. Anything else gives defValue.
             if (val == "OFF")
                 return false;
             if (val == "ON")
                 return true;
+            bool parsed;
+            if (bool.TryParse(val, out parsed))
+                return parsed;
             return defValue;
         }
 

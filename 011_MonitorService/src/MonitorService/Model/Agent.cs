@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Security.Principal;
-using Configuration.Monitor;
 using Microsoft.Win32;
 using MonitorService.Model.Utils;
 using NLog;
@@ -109,9 +108,10 @@ namespace MonitorService.Model
             //Create monitored hosts        
             foreach (var section in ini.GetSectionNames())
             {
-                // Sections with an unknown device type, including AGENT, are skipped rather than
-                // treated as hosts.
-                if (StorageDeviceTypes.GetDeviceTypeFromSectionName(section) == StorageDeviceType.Unknown)
+                // Sections with an unknown device type and the AGENT section are skipped rather
+                // than treated as hosts.
+                var deviceType = StorageDeviceTypes.GetDeviceTypeFromSectionName(section);
+                if (deviceType == StorageDeviceType.Unknown || deviceType == StorageDeviceType.AgentSettings)
                     continue;
 
                 Log.Trace("Create monitored host '{0}'", section);

@@ -377,7 +377,7 @@ namespace MonitorService.Model
                     if (Path.GetDirectoryName(templateName) == string.Empty)
                     {
                         var templ = SyslogTemplates.Templates(device.DeviceType == StorageDeviceType.SharePoint ?
-                                SyslogTemplateFilter.SharePoint : SyslogTemplateFilter.FileSystem)
+                                SyslogTemplateFilter.SharePoint : SyslogTemplateFilter.FileOper)
                             .FirstOrDefault(t => t.FileName != string.Empty && t.FileName.EqualsNoCase(templateName));
                         if (templ != null)
                         {

@@ -24,8 +24,8 @@ namespace MonitorService.Model
         private int _logLevel;
 
         /// <summary>
-        /// LogManager.Configuration must already exist when this runs, because targets and rules
-        /// are added to it directly.
+        /// Targets and rules are added to LogManager.Configuration directly (an empty one is made
+        /// when no NLog configuration was loaded).
         /// </summary>
         public ConsoleLog(string applicationTitle, bool printTitle = true)
         {
@@ -56,6 +56,11 @@ namespace MonitorService.Model
 
             var consoleTarget = CreateConsoleTarget();
 
+            if (LogManager.Configuration == null)
+            {
+                LogManager.Configuration = new LoggingConfiguration();
+            }
+
             LogManager.Configuration.AddTarget("console", consoleTarget);
             var statsTarget = new StatsTarget(title);
             LogManager.Configuration.AddTarget("stats", statsTarget);
@@ -66,6 +71,7 @@ namespace MonitorService.Model
             // Only Warn and above ever reach StatsTarget.
             var statsLoggingRule = new LoggingRule("*", LogLevel.Warn, statsTarget);
             LogManager.Configuration.LoggingRules.Add(statsLoggingRule);
+            LogManager.ReconfigExistingLoggers();
 
             _logLevel = 0; //all
         }

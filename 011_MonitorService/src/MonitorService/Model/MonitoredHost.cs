@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MonitorService.Model.Output;
 using System.Net;
-using MonitorService.Configuration;
 using MonitorService.Model.SharePointTypes;
 using System.Net.NetworkInformation;
 using MonitorService.Model.Utils;

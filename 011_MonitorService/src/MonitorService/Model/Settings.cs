@@ -1,8 +1,5 @@
 using System;
 using System.Linq;
-using MonitorService.Utils;
-using Dalsanor.Logging;
-using Dalsanor.Common.Utilities;
 using MonitorService.Model.Utils;
 
 namespace MonitorService.Model

@@ -43,6 +43,10 @@ namespace MonitorService.Model
     {
       // Only the first two file targets in configuration order are touched: the first is the main
       // log, the second is the error log.
+      if (NLog.LogManager.Configuration == null)
+      {
+        NLog.LogManager.Configuration = new NLog.Config.LoggingConfiguration();
+      }
       Target[] fileTargetNames = NLog.LogManager.Configuration.AllTargets.Where(o => o is FileTarget).ToArray();
       if (fileTargetNames.Length > 0)
       {
@@ -70,8 +74,9 @@ namespace MonitorService.Model
         // With no file target configured, a new one writes next to the executable instead of the
         // services log folder.
         var fileTarget = new FileTarget();
-        fileTarget.FileName = @"${basedir}\" + value + ".log";
+        fileTarget.FileName = Path.Combine("${basedir}", value + ".log");
         NLog.LogManager.Configuration.AddTarget("File Target", fileTarget);
+        NLog.LogManager.Configuration.LoggingRules.Add(new NLog.Config.LoggingRule("*", LogLevel.Trace, fileTarget));
       }
 
       // Loggers already created keep their old targets until reconfigured.

@@ -8,7 +8,7 @@ namespace MonitorService.Model.Filters
     public class FolderActivityOptimizationFilter : ActivityOptimizationFilter<ActivityOptimizationFilterImpl<FolderActivityOptimizeStrategy>>
     {
         public FolderActivityOptimizationFilter(Operation value, TimeSpan threshold)
-            : base(value, threshold)
+            : base(value, threshold, false)
         {
         }
     }

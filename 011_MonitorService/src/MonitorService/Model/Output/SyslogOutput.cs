@@ -1,3 +1,4 @@
+using MonitorService.Model.Filters;
 using MonitorService.Model.Logging;
 using NLog;
 using Dalsanor.Common;

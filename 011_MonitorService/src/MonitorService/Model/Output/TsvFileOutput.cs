@@ -1,4 +1,5 @@
 using System.Text;
+using MonitorService.Model.Filters;
 using MonitorService.Model.Logging;
 using NLog;
 using Dalsanor.Common;

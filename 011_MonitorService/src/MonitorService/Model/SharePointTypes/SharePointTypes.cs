@@ -1,7 +1,62 @@
+using System;
+
 namespace MonitorService.Model.SharePointTypes
 {
+    public enum IsRegularOrPermission
+    {
+        Regular,
+        Permission
+    }
+
+    /// <summary>
+    /// Sorts an SPAuditEventType member into regular or permission events.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class IsRegularOrPermissionAttribute : Attribute
+    {
+        public IsRegularOrPermissionAttribute(IsRegularOrPermission value)
+        {
+            Value = value;
+        }
+
+        public IsRegularOrPermission Value { get; private set; }
+    }
+
+    public enum SPAuditEventSource
+    {
+        SharePoint = 0,
+        ObjectModel = 1
+    }
+
+    /// <summary>
+    /// The audit flags of a site, as named in the NewAuditMask of an AuditMaskChange event.
+    /// </summary>
+    public enum SPAuditMaskType : uint
+    {
+        None = 0,
+        CheckOut = 0x1,
+        CheckIn = 0x2,
+        View = 0x4,
+        Delete = 0x8,
+        Update = 0x10,
+        ProfileChange = 0x20,
+        ChildDelete = 0x40,
+        SchemaChange = 0x80,
+        SecurityChange = 0x100,
+        Undelete = 0x200,
+        Workflow = 0x400,
+        Copy = 0x800,
+        Move = 0x1000,
+        Search = 0x2000,
+        All = 0xFFFFFFFF
+    }
+
     public enum SPAuditItemType
     {
+        /// <summary>
+        /// A document library item: the same value as Document.
+        /// </summary>
+        Item = 1,
         Document = 1,
         ListItem = 3,
         List = 4,
@@ -140,7 +195,47 @@ namespace MonitorService.Model.SharePointTypes
         /// Custom counts as regular even though it comes after the permission range.
         /// </summary>
         [IsRegularOrPermission(IsRegularOrPermission.Regular)]
-        Custom = 100
+        Custom = 100,
+        /// <summary>
+        /// Names the event enrichment uses for the server events whose event data they read: the
+        /// copy target URL, the group, member, role definition, role binding and inheritance tags.
+        /// </summary>
+        [IsRegularOrPermission(IsRegularOrPermission.Regular)]
+        DocCopy = Copy,
+        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
+        SiteGroupAdd = SecGroupCreate,
+        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
+        SiteGroupDelete = SecGroupDelete,
+        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
+        SiteGroupUserAdd = SecGroupMemberAdd,
+        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
+        SiteGroupUserDelete = SecGroupMemberDel,
+        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
+        RoleDefAdd = SecRoleDefCreate,
+        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
+        RoleDefDelete = SecRoleDefDelete,
+        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
+        RoleDefUpdate = SecRoleDefModify,
+        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
+        RawAclUpdate = SecRoleBindUpdate,
+        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
+        InheritanceReset = SecRoleBindInherit,
+        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
+        InheritanceBreak = SecRoleBindBreakInherit,
+        /// <summary>
+        /// Events with their own event data (a location, a new name, search rows, a search
+        /// query) that no server value above carries; they come after Custom.
+        /// </summary>
+        [IsRegularOrPermission(IsRegularOrPermission.Regular)]
+        ItemDelete = 101,
+        [IsRegularOrPermission(IsRegularOrPermission.Regular)]
+        ItemMove = 102,
+        [IsRegularOrPermission(IsRegularOrPermission.Regular)]
+        ItemVersionDelete = 103,
+        [IsRegularOrPermission(IsRegularOrPermission.Regular)]
+        SearchQueryPerformed = 104,
+        [IsRegularOrPermission(IsRegularOrPermission.Regular)]
+        SecureObject = 105
     }
 
     public enum SPAuditLocationType

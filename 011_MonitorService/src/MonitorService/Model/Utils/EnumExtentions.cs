@@ -5,12 +5,12 @@ namespace MonitorService.Model.Utils
 {
   public static class EnumExtentions
   {
-    public static bool TryParse35<TEnum>(string value, out TEnum result) where TEnum : struct, IConvertible
+    public static bool TryParse35<TEnum>(this string value, out TEnum result) where TEnum : struct, IConvertible
     {
       return TryParse35(value, false, out result);
     }
 
-    public static bool TryParse35<TEnum>(string value, bool ignoreCase, out TEnum result) where TEnum : struct, IConvertible
+    public static bool TryParse35<TEnum>(this string value, bool ignoreCase, out TEnum result) where TEnum : struct, IConvertible
     {
       TEnum enumResult;
 

@@ -10,7 +10,7 @@ namespace MonitorService.Model.Utils
     /// </summary>
     /// <param name="size">The value of the file size.</param>
     /// <param name="unit">The units of the file size.</param>
-    public FileSize(ulong size, FileSizeUnit unit)
+    public FileSize(ulong size, FileSizeUnit unit = FileSizeUnit.Byte)
     {
       Size = size;
       Unit = unit;

@@ -137,7 +137,7 @@ namespace MonitorService.Model.Utils
     /// Only a C: drive prefix is stripped: "C:\x" gives "\x", "C:" alone gives "\", and other
     /// drives are left unchanged.
     /// </summary>
-    public static string CutLeadingCFromFilePath(string filePath)
+    public static string CutLeadingCFromFilePath(this string filePath)
     {
       if (filePath.Length > 0 && filePath.Length >= 2)
       {
