@@ -10,6 +10,7 @@ using System.Text;
 using RestSharp;
 using RestSharp.Authenticators;
 using RestSharp.Deserializers;
+using RestSharp.Serialization.Json;
 using Dalsanor.Common;
 
 namespace IsilonAudit

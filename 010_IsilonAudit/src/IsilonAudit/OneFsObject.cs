@@ -88,7 +88,7 @@ namespace IsilonAudit
         {
             if (zone.name != null)
             {
-                return zone.name.GetHashCode();
+                return zone.name.ToLowerInvariant().GetHashCode();
             }
             return 0;
         }
