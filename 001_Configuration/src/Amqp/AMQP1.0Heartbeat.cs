@@ -11,6 +11,11 @@ namespace Configuration.Amqp
 
         public FrameEnd End { get; private set; } = new FrameEnd();
 
+        public Heartbeat()
+        {
+            TypeId.Value = (byte)FrameType.Heartbeat;
+        }
+
         public override void Serialize(Stream stream)
         {
             base.Serialize(stream);

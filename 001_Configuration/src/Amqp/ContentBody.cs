@@ -29,6 +29,11 @@ namespace Configuration.Amqp
         }
         = new FrameEnd();
         
+		public ContentBody()
+		{
+			TypeId.Value = (byte)FrameType.Body;
+		}
+
 		public override void Serialize(Stream stream)
 		{
 			base.Serialize(stream);

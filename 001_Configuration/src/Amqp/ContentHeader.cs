@@ -28,6 +28,11 @@ namespace Configuration.Amqp
         }
         = new FrameEnd();
         
+		public ContentHeader()
+		{
+			TypeId.Value = (byte)FrameType.Header;
+		}
+
 		public override void Serialize(Stream stream)
 		{
 			base.Serialize(stream);

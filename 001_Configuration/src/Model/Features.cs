@@ -42,7 +42,7 @@ namespace Configuration.Model
 			_enabledStorageDevices.Add(StorageDeviceType.SharePoint);
 			_enabledStorageDevices.Add(StorageDeviceType.Unity);
 			if (Switches.HasWindowsMonitoring)
-				_enabledStorageDevices.Add(StorageDeviceType.WindowsFileSystem);
+				_enabledStorageDevices.Add(StorageDeviceType.Windows);
 		}
 
 
@@ -64,8 +64,8 @@ namespace Configuration.Model
 
 		public StorageDeviceType GetDefaultStorageDevice(List<StorageDeviceType> exclude)
 		{
-			if (_enabledStorageDevices.Contains(StorageDeviceType.WindowsFileSystem) && !exclude.Contains(StorageDeviceType.WindowsFileSystem))
-				return StorageDeviceType.WindowsFileSystem;
+			if (_enabledStorageDevices.Contains(StorageDeviceType.Windows) && !exclude.Contains(StorageDeviceType.Windows))
+				return StorageDeviceType.Windows;
 
 			return _enabledStorageDevices.First(o => !exclude.Contains(o));
 		}
@@ -82,7 +82,7 @@ namespace Configuration.Model
 		public bool UseNetApp { get { return UseDevice(StorageDeviceType.NetApp); } }
 		public bool UseSharePoint { get { return UseDevice(StorageDeviceType.SharePoint); } }
 		public bool UseUnity { get { return UseDevice(StorageDeviceType.Unity); } }
-		public bool UseWindows { get { return UseDevice(StorageDeviceType.WindowsFileSystem); } }
+		public bool UseWindows { get { return UseDevice(StorageDeviceType.Windows); } }
 
 		#endregion
 

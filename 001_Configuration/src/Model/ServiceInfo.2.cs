@@ -6,13 +6,13 @@ namespace Configuration.Model
     public enum ServiceStatus
     {
         /// <summary>
-        /// Zero is the default value, so an uninitialised status reads as NotFound.
+        /// Zero is the default value, so an uninitialised status reads as NotInstalled.
         /// </summary>
-        NotFound = 0,
+        NotInstalled = 0,
         Running = 1,
         Stopped = 2,
         Paused = 3,
-        Pending = 4
+        Undefined = 4
     }
 
     public enum ServiceStartMode

@@ -13,10 +13,10 @@ namespace Configuration.Model
         [Description("SharePoint Version Unknown")]
         Unknown,
         [Description("SharePoint 2010")]
-        SP2010,
+        SharePoint2010,
         [Description("SharePoint 2013")]
-        SP2013,
+        SharePoint2013,
         [Description("SharePoint 2016")]
-        SP2016,
+        SharePoint2016,
     }
 }

@@ -56,13 +56,13 @@ namespace Configuration.Model
 			string dummy;
 			var sp_ver_str = GetVersion(out dummy);
 			if (sp_ver_str.StartsWith("14."))
-				return SharePointVersion.SP2010;
+				return SharePointVersion.SharePoint2010;
 
 			if (sp_ver_str.StartsWith("15."))
-				return SharePointVersion.SP2013;
+				return SharePointVersion.SharePoint2013;
 
 			if (sp_ver_str.StartsWith("16."))
-				return SharePointVersion.SP2016;
+				return SharePointVersion.SharePoint2016;
 
 			return SharePointVersion.Unknown;
 		}

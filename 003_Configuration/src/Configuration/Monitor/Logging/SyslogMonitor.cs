@@ -9,9 +9,8 @@ namespace Configuration.Monitor.Logging
 
     public class LoggingServer : IDisposable
     {
-        private static string LoggingPipeName = String.Concat("\\\\.\\pipe\\", Branding.Strings.LoggingServicePipeName);
+        private static string LoggingPipeName = Branding.Strings.LoggingServicePipeName;
         private Thread _thread;
-        private NamedPipeServerStream _named_pipe;
         private bool _terminate = false;
 
         public event OnMessage OnMessage;
@@ -30,48 +29,51 @@ namespace Configuration.Monitor.Logging
             {
                 try
                 {
-                    try
-                    {
-                        // If our pipe is closed or not connected, we're going to stll loop here until it is.
-                        if (_named_pipe == null || !_named_pipe.IsConnected)
-                        {
-                            // One inbound client at a time. After a disconnect or an error, a new
-                            // server instance is created on the next loop.
-                            _named_pipe = new NamedPipeServerStream(LoggingPipeName, PipeDirection.In);
-                            _named_pipe.WaitForConnection();
-                        }
-
-                        const int bufferSize = 8192;
-
-                        // We have a valid and connected pipe, let's try to read from it.
-                        var buffer = new byte[bufferSize];
-                        // A single read of up to 8192 bytes. Longer messages arrive across several
-                        // callbacks, and a UTF-8 character split between reads decodes
-                        // incorrectly.
-                        var count = _named_pipe.Read(buffer, 0, bufferSize);
-                        if (count > 0)
-                        {
-                            // Callback with the values we just read.
-                            var messages = System.Text.Encoding.UTF8.GetString(buffer, 0, count);
-                            // The handler runs on the pipe thread and blocks further reads until
-                            // it returns.
-                            if(OnMessage != null) OnMessage(messages);
-                        }
-                    }
-                    catch
-                    {
-                        // Any error drops the pipe so that the loop recreates it.
-                        if (_named_pipe != null)
-                        {
-                            _named_pipe.Close();
-                            _named_pipe = null;
-                        }
-                    }
+                    // Each output of a monitor connects on its own, so every client gets its own
+                    // pipe instance and reading thread, and the next client is awaited here.
+                    var named_pipe = new NamedPipeServerStream(LoggingPipeName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
+                    named_pipe.WaitForConnection();
+                    new Thread(() => read(named_pipe)).Start();
                 }
                 catch
                 {
                 }
             }
+        }
+
+        private void read(NamedPipeServerStream named_pipe)
+        {
+            using (named_pipe)
+            {
+                try
+                {
+                    while (!_terminate)
+                    {
+                        // One callback per message: a header of four 4-character lengths (host,
+                        // id, mask, body), then host, id and body, all in UTF-16.
+                        var header = ReadChars(named_pipe, 16);
+                        var message = header + ReadChars(named_pipe, int.Parse(header.Substring(0, 4)) + int.Parse(header.Substring(4, 4)) + int.Parse(header.Substring(12, 4)));
+                        // The handler runs on the pipe thread and blocks further reads until
+                        // it returns.
+                        if (OnMessage != null) OnMessage(message);
+                    }
+                }
+                catch
+                {
+                    // The client disconnected (or sent something else): its pipe is dropped.
+                }
+            }
+        }
+
+        private static string ReadChars(NamedPipeServerStream named_pipe, int length)
+        {
+            var buffer = new byte[length * 2];
+            for (int read = 0, count; read < buffer.Length; read += count)
+            {
+                if ((count = named_pipe.Read(buffer, read, buffer.Length - read)) == 0)
+                    throw new System.IO.EndOfStreamException();
+            }
+            return Encoding.Unicode.GetString(buffer);
         }
 
         public void Stop()
