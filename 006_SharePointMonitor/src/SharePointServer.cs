@@ -53,7 +53,7 @@ namespace SharePointMonitor
             _pollingIntervalSec = _sphosts.Select(s => s.PollingIntervalSec).Min();
             _cancelToken = cancelToken;
             // If the object model library is not found, _init stays false and GetAuditLogs does
-            // nothing for the lifetime of this instance.
+            // nothing for the lifetime of this instance (a connection test fails).
             _init = RunMonitor();
         }
 
@@ -104,7 +104,12 @@ namespace SharePointMonitor
 
         public void GetAuditLogs()
         {
-            if (!_init) return;
+            if (!_init)
+            {
+                // A connection test fails here instead of passing without the library.
+                if (IsTest) throw new Exception("SharePoint Server-side Object Model library not found.");
+                return;
+            }
             var credential = _sphosts[0].Credential;
             // The network logon stays open only while the elevated code runs.
             using (WNetConnection.Connect(credential.UserName, credential.Password, WNetConnection.LogonType.LOGON32_LOGON_BATCH))

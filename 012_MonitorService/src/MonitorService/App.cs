@@ -120,8 +120,8 @@ namespace MonitorService
 		}
 
 		/// <summary>
-		/// _disposed is set before base.Dispose(), so any call back into this override returns at
-		/// once. Repeat calls do nothing.
+		/// Stops monitoring, then lets the base dispose the INI watcher and the registry monitor.
+		/// Repeat calls do nothing.
 		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
@@ -134,7 +134,7 @@ namespace MonitorService
 					Stop();
 			}
 			_disposed = true;
-			base.Dispose();
+			base.Dispose(disposing);
 		}
 
 		public override void RestartMeAsync()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IO.Swagger.Model;
 using Configuration.Utils;
+using Configuration.Monitor;
 using Dalsanor.Common;
 using Newtonsoft.Json;
 using System.Collections;
@@ -626,7 +627,7 @@ namespace NasuniMonitor
             {
                 // If another initialization already holds the lock, this request is dropped
                 // instead of queued, so concurrent retries collapse into one run.
-                if (Monitor.TryEnter(_sync))
+                if (System.Threading.Monitor.TryEnter(_sync))
                 {
                     try
                     {
@@ -634,7 +635,7 @@ namespace NasuniMonitor
                     }
                     finally
                     {
-                        Monitor.Exit(_sync);
+                        System.Threading.Monitor.Exit(_sync);
                     }
                 }
             });

@@ -1,5 +1,6 @@
 using MonitorService.Model;
 using Dalsanor.Common;
+using Configuration.Monitor;
 using System;
 using System.Collections.Generic;
 using System.Linq;

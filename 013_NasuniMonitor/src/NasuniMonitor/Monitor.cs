@@ -1,9 +1,6 @@
-using Configuration.Core;
 using IO.Swagger.Api;
 using MonitorService.Model;
-using MonitorService.Model.Authentication;
 using MonitorService.Model.Filters;
-using MonitorService.Model.Utilities;
 using Newtonsoft.Json;
 using NLog;
 using System;
@@ -45,7 +42,7 @@ namespace NasuniMonitor
                                 }
 
                                 // Run server
-                                RunServer(hostObject: hostObject.First(), hosts: hostObject, token: token);
+                                RunServer(host: hostObject.First(), hosts: hostObject, token: token);
                             }
                             finally
                             {
@@ -160,7 +157,7 @@ namespace NasuniMonitor
         {
             var resp = new List<List<IMonitoredHost>>();
 
-            foreach (var group in hosts.Where(o => o.HostType == StorageDeviceType.NasuniFiler)
+            foreach (var group in hosts.Where(o => o.HostType == StorageDeviceType.Nasuni)
                 .GroupBy(o => o.Parameters.GetValueOrDefault("AMQP_PORT", "5671")))
             {
                 resp.Add(group.ToList());

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using MonitorService.Model;
-using MonitorService.Model.DomainSplitter;
 using MonitorService.Model.Filters;
 using Configuration.Utils;
 using System.Net;

@@ -18,32 +18,32 @@ namespace  NasuniMonitor.Filter
         {
             Cleanup();
 
-            if (e.Operation != Operation.FilePermissionChange &&
+            if (e.Operation != Operation.PermissionChange &&
                             e.Operation != Operation.FileAttributeChange)
             {
                 Log.Trace("Ignore event {0} {1}", e.ObjectType, e.Operation);
-                return FilterResult.Pass;
+                return FilterResult.ReportEvent;
             }
 
             if(_screenedFiles.ContainsKey(pathUpperCase))
             {
-                if(e.Operation == Operation.FilePermissionChange)
+                if(e.Operation == Operation.PermissionChange)
                 {
                     Log.Trace("Ignore repeated permission change for {0}", pathUpperCase);
-                    return FilterResult.Drop;
+                    return FilterResult.IgnoreEvent;
                 }
                 else
                 {
                     Log.Trace("Clean cache for '{2}' {0} {1}", e.ObjectType, e.Operation, pathUpperCase);
                     _screenedFiles.Remove(pathUpperCase);
-                    return FilterResult.Pass;
+                    return FilterResult.ReportEvent;
                 }
             }
             else
             {
                 Log.Trace("Add permission change to cache {0} {1} {2}", pathUpperCase, e.ObjectType, e.Operation);
                 _screenedFiles.Add(pathUpperCase, new Record { Time = Time.UtcNow });
-                return FilterResult.Pass;
+                return FilterResult.ReportEvent;
             }
         }
 

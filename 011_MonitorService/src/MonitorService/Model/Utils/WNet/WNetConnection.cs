@@ -11,7 +11,8 @@ namespace MonitorService.Model.Utils.WNet
     /// password[, logonType]) impersonates the account for network access only (a NEW_CREDENTIALS
     /// logon), Connect(host, credentials) opens a session to \\host\IPC$. Empty credentials do
     /// nothing. Off Windows there are no such sessions (shares are mounted paths), so Connect does
-    /// nothing there either.
+    /// nothing there either, except that other logon types still check the account (with the
+    /// stand-in of stubs/win32) while the process keeps its own identity.
     /// </summary>
     public sealed class WNetConnection : IDisposable
     {
@@ -57,7 +58,7 @@ namespace MonitorService.Model.Utils.WNet
         public static WNetConnection Connect(string userName, string password, LogonType logonType)
         {
             var connection = new WNetConnection();
-            if (string.IsNullOrEmpty(userName) || !IsWindows)
+            if (string.IsNullOrEmpty(userName) || (!IsWindows && logonType == LogonType.LOGON32_LOGON_NEW_CREDENTIALS))
                 return connection;
 
             var credentials = new Credentials(userName, password);
@@ -66,7 +67,8 @@ namespace MonitorService.Model.Utils.WNet
                 : LogonProvider.LOGON32_PROVIDER_DEFAULT;
             if (!LogonUser(credentials.UserName, credentials.Domain, credentials.Password, logonType, provider, out connection._token))
                 throw new Win32Exception(Marshal.GetLastWin32Error(), "Logon of '" + userName + "' failed.");
-            connection._impersonation = WindowsIdentity.Impersonate(connection._token);
+            if (IsWindows)
+                connection._impersonation = WindowsIdentity.Impersonate(connection._token);
             return connection;
         }
 
