@@ -67,9 +67,9 @@ namespace IBM.Selnetec.Installer
         /// <summary>Calls MoveFile.Move with delay-until-reboot semantics to delete the target file.</summary>
         public override void Defer()
         {
-            // A null destination with DeferUntilReboot schedules removal of TargetFile at the next
+            // A null destination with DelayUntilReboot schedules removal of TargetFile at the next
             // restart instead of a move.
-            MoveFile.Move(TargetFile, null, MoveFlag.DeferUntilReboot);
+            MoveFile.Move(TargetFile, null, MoveFlag.DelayUntilReboot);
         }
     }
 }

@@ -53,12 +53,12 @@ namespace IBM.Selnetec.Installer
             get { return replaceExisting; }
         }
 
-        /// <summary>Uses MoveFile to move the file later in time.  If ReplaceExisting is true, uses MoveFlags.ReplaceExisting | MoveFlags.DeferUntilReboot</summary>
+        /// <summary>Uses MoveFile to move the file later in time.  If ReplaceExisting is true, uses MoveFlag.ReplaceExisting | MoveFlag.DelayUntilReboot</summary>
         public override void Defer()
         {
             // Without ReplaceExisting, the move scheduled for restart will not overwrite a file
             // already at TargetFile; with it, an existing target is replaced when the move runs.
-            MoveFile.Move(SourceFile, TargetFile, ReplaceExisting ? MoveFlag.ReplaceExisting | MoveFlag.DeferUntilReboot : MoveFlag.DeferUntilReboot);
+            MoveFile.Move(SourceFile, TargetFile, ReplaceExisting ? MoveFlag.ReplaceExisting | MoveFlag.DelayUntilReboot : MoveFlag.DelayUntilReboot);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace IBM.Selnetec.Installer
         {
             // Same call as the file delete: a null destination schedules removal at restart, and
             // this operation does nothing to the folder's files or subfolders.
-            MoveFile.Move(TargetFile, null, MoveFlag.DeferUntilReboot);
+            MoveFile.Move(TargetFile, null, MoveFlag.DelayUntilReboot);
         }
     }
 }

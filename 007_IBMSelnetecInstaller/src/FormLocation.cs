@@ -103,6 +103,8 @@ namespace IBM.Selnetec.Installer
                     }
                 }
             }
+            // The completed path is kept, so DestinationFolder reports it.
+            if (!isProblem) DestFolderTextBox.Text = tempPath;
             // None keeps the page open; Yes lets the wizard proceed.
             DialogResult = isProblem ? DialogResult.None : DialogResult.Yes;
         }

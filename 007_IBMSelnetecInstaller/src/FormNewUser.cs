@@ -275,8 +275,8 @@ namespace IBM.Selnetec.Installer
 				account.UserName = textBoxUsername.Text;
 				account.DomainName = (string) comboBoxDomain.SelectedItem;
 				account.Password = textBoxPassword.Text;
-				account.Flags = UserFlags.UF_SCRIPT | UserFlags.UF_NORMAL_ACCOUNT | UserFlags.UF_DONT_EXPIRE_PASSWD; 	
-				account.Privilege = (radioButtonAdministrator.Checked) ? UserPrivilege.USER_PRIV_ADMIN : UserPrivilege.USER_PRIV_USER;
+				account.Flags = UserFlags.Script | UserFlags.NormalAccount | UserFlags.DontExpirePassword; 	
+				account.Privilege = (radioButtonAdministrator.Checked) ? UserPrivilege.Administrator : UserPrivilege.User;
 
 				// Check for filled in fields
 
@@ -306,8 +306,8 @@ namespace IBM.Selnetec.Installer
 				}
 			}
 			
-			// The OK button's designer result is Yes. Setting None keeps the dialog open so the
-			// user can correct input or retry.
+			// Yes closes the dialog. Setting None keeps the dialog open so the user can correct
+			// input or retry.
 			this.DialogResult = (error) ? DialogResult.None : DialogResult.Yes;
 		}
 		
@@ -571,7 +571,6 @@ namespace IBM.Selnetec.Installer
 			// 
 			// buttonOK
 			// 
-			this.buttonOK.DialogResult = System.Windows.Forms.DialogResult.Yes;
 			this.buttonOK.ForeColor = System.Drawing.SystemColors.ControlText;
 			this.buttonOK.Location = new System.Drawing.Point(360, 25);
 			this.buttonOK.Name = "buttonOK";

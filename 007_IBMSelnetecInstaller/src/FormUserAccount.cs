@@ -61,7 +61,7 @@ namespace IBM.Selnetec.Installer
 
             rm = new ResourceManager("IBM.Selnetec.Installer.Properties.Resources", Assembly.GetAssembly(typeof(FormUserAccount)));
 
-            userFilter = new UserPrivilege[] { UserPrivilege.Admin, UserPrivilege.User, UserPrivilege.Guest };
+            userFilter = new UserPrivilege[] { UserPrivilege.Administrator, UserPrivilege.User, UserPrivilege.Guest };
         }
 
         /// <summary>
@@ -190,14 +190,14 @@ namespace IBM.Selnetec.Installer
         }
 
         /// <summary>
-        /// Refill the custom fields only when that option is available. Assigning the text boxes
+        /// Refill the custom fields only when that option is chosen. Assigning the text boxes
         /// raises TextChanged, which writes the same values back.
         /// </summary>
         private void FormUserAccount_Load(object sender, EventArgs e)
         {
             this.ClearErrorProviders();
 
-            if (radioButtonCustomAccount.Enabled)
+            if (radioButtonCustomAccount.Checked)
             {
                 this.textBoxAccount.Text = this.userName;
                 this.textBoxPassword.Text = this.password;
@@ -323,7 +323,7 @@ namespace IBM.Selnetec.Installer
 
             ServiceCredentialChecker s = new ServiceCredentialChecker();
             // Only administrator accounts pass, whatever UserTypes allows.
-            s.UserTypes = new UserPrivilege[] { UserPrivilege.Admin };
+            s.UserTypes = new UserPrivilege[] { UserPrivilege.Administrator };
             // Passed by ref so isUserExists can set the domain used by validateCredential.
             string userDomainName = "domain";
             
@@ -449,7 +449,7 @@ namespace IBM.Selnetec.Installer
 
             for (int i = 0; i < userFilter.Length; i++)
             {
-                if (userFilter[i] == UserPrivilege.Admin)
+                if (userFilter[i] == UserPrivilege.Administrator)
                     fnu.AdministratorEnabled = true;
 
                 if (userFilter[i] == UserPrivilege.User)

@@ -473,15 +473,15 @@ namespace IBM.Selnetec.Interop
         int GetPath(
             [MarshalAs(UnmanagedType.LPWStr)] StringBuilder path,
             int cchMaxPath,
-            [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "Win32FindDataMarshaler")] Win32FindData findData,
+            [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "IBM.Selnetec.Interop.Win32FindDataMarshaler")] Win32FindData findData,
             Slgp flags);
 
         [PreserveSig]
         int GetIDList(
-            [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "ItemIdListMarshaler")] out ShellItemIdList idList);
+            [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "IBM.Selnetec.Interop.ItemIdListMarshaler")] out ShellItemIdList idList);
 
         [PreserveSig]
-        int SetIDList([MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "ItemIdListMarshaler")] ShellItemIdList idList);
+        int SetIDList([MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "IBM.Selnetec.Interop.ItemIdListMarshaler")] ShellItemIdList idList);
 
         [PreserveSig]
         int GetDescription([MarshalAs(UnmanagedType.LPWStr)] StringBuilder description, int cchMaxDescription);

@@ -105,9 +105,9 @@ namespace IBM.Selnetec.Interop
         internal static extern bool IsWow64Process(ProcessHandle handle, [MarshalAs(UnmanagedType.Bool)] out bool isWow64);
 
         [DllImport("Kernel32.dll", SetLastError = true)]
-        internal static extern uint FormatMessageW(FormatFlags flags, [MarshalAs(UnmanagedType.LPWStr)] string source, int messageId, uint languageId, [MarshalAs(UnmanagedType.LPWStr)] StringBuilder buffer, uint nChars, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "FormatMessageMarshaler")] string[] arguments);
+        internal static extern uint FormatMessageW(FormatFlags flags, [MarshalAs(UnmanagedType.LPWStr)] string source, int messageId, uint languageId, [MarshalAs(UnmanagedType.LPWStr)] StringBuilder buffer, uint nChars, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "IBM.Selnetec.Interop.FormatMessageMarshaler")] string[] arguments);
         [DllImport("Kernel32.dll", SetLastError = true)]
-        internal static extern uint FormatMessageW(FormatFlags flags, ModuleHandle source, int messageId, uint languageId, [MarshalAs(UnmanagedType.LPWStr)] StringBuilder buffer, uint nChars, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "FormatMessageMarshaler")] string[] arguments);
+        internal static extern uint FormatMessageW(FormatFlags flags, ModuleHandle source, int messageId, uint languageId, [MarshalAs(UnmanagedType.LPWStr)] StringBuilder buffer, uint nChars, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "IBM.Selnetec.Interop.FormatMessageMarshaler")] string[] arguments);
 
         [DllImport("NetApi32.dll")]
         private static extern uint NetUserGetInfo([MarshalAs(UnmanagedType.LPWStr)] string pdcName, [MarshalAs(UnmanagedType.LPWStr)] string userName, uint level, out IntPtr bufferPointer);

@@ -44,6 +44,8 @@ static inline void installer_state_path(const char *name, char *path, size_t siz
     const char *root = getenv("MONO_REGISTRY_PATH");
     char folder[1024];
     snprintf(folder, sizeof(folder), "%s/win32", root && *root ? root : "/tmp");
+    for (char *p = folder + 1; *p; p++)
+        if (*p == '/') { *p = '\0'; mkdir(folder, 0755); *p = '/'; }
     mkdir(folder, 0755);
     snprintf(path, size, "%s/%s", folder, name);
 }

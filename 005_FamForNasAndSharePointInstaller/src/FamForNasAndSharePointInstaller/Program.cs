@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Security.Principal;
 using System.Threading;
 
-using InstallSupport = IBM.Selnetec.Installer.InstallationSupport;
 using Guard = GuardVersion.Version;
 using IBM.Selnetec.Installer;
 using System.Runtime.CompilerServices;

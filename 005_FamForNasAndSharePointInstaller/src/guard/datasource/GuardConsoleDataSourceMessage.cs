@@ -642,9 +642,8 @@ namespace guard.datasource
         }
 
         /// <summary>
-        /// This Exception is whatever type the namespace resolves the name to. The file imports
-        /// System, so an ambiguity with System.Exception can appear if imports or namespaces
-        /// change.
+        /// This Exception is guard.datasource.Exception: a type of the message's own namespace
+        /// wins over the System import.
         /// </summary>
         [global::ProtoBuf.ProtoMember(12, IsRequired = false, Name=@"exception", DataFormat = global::ProtoBuf.DataFormat.Default)]
         [global::System.ComponentModel.DefaultValue(null)]
