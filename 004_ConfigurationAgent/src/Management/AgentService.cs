@@ -578,7 +578,7 @@ namespace ConfigurationAgent.Management
                 }
 
                 string output = ProcessUtil.LaunchCommand(sharePointMonitorFilePath +
-                    string.Format(@" /c --test=1 --assembly={0} --UserName={1} --Password={2} --URLs={3}", sharePointDllFileName, credentials.FullName, credentials.Password, urls), credentials.Domain, credentials.UserName, credentials.Password); 
+                    string.Format(@" /c --test=1 --assembly={0} ""--UserName={1}"" ""--Password={2}"" ""--URLs={3}""", sharePointDllFileName, credentials.FullName, credentials.Password, urls), credentials.Domain, credentials.UserName, credentials.Password); 
 
                 string xml = GetXmlfromOutput(output);
                 if (string.IsNullOrEmpty(xml))
@@ -655,7 +655,7 @@ namespace ConfigurationAgent.Management
                 }
                 catch (Exception ex)
                 {
-                    rvTestNasuniResult.Message = ex.Message;
+                    sb.AppendFormat("Protocol {0} is not working. {1}\n", prot, ex.Message);
                 }
             }
 

@@ -181,6 +181,10 @@ namespace ConfigurationAgent.Model
                 {
                     foreach (StorageDevice device in devices)
                     {
+                        // A device without a bulk log has no archive file; skipping it keeps the
+                        // archives of the devices after it.
+                        if (device.ArchiveLogFile.IsNullOrEmpty())
+                            continue;
                         string applicationPath = Path.GetDirectoryName(device.ArchiveLogFile);
                         if (Directory.Exists(applicationPath))
                         {

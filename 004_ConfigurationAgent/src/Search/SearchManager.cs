@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Configuration.Core;
 using Configuration.Model;
 using MonitorService.Model;
 using NLog;
@@ -114,7 +113,7 @@ namespace ConfigurationAgent.Search
             }
 
             //check if operation completed and can be removed from index
-            bool canRemove = progress.State == OperationState.Complete || progress.State == OperationState.Error ||
+            bool canRemove = progress.State == OperationState.Idle || progress.State == OperationState.Failed ||
                              progress.State == OperationState.Cancelled;
 
             // Final states drop the worker from the index even if the callback failed.

@@ -1,16 +1,11 @@
 using System;
 using System.Linq;
 using System.Threading;
-using Configuration.Core;
 using Configuration.Model;
 using MonitorService.Model;
-using MonitorService.Model.Utils.Zip;
-using MonitorService.Model.Utils.Zip.Bz2;
 using NLog;
 using Dalsanor.Common;
-using Dalsanor.Common.Exceptions;
 using Dalsanor.Common.IO;
-using Dalsanor.Common.IO.Text;
 using Dalsanor.Common.Performance;
 using Dalsanor.Common.Threading;
 using CancellationToken = Dalsanor.Common.Threading.CancellationToken;
@@ -126,7 +121,7 @@ namespace ConfigurationAgent.Search
                         Log.Info("Searcher {0} completed. {1} records found.", _searchId, searcher.LinesFound);
                         // Only a completed search passes the cookie on; cancelled and failed ones
                         // report none.
-                        ReportCompletion(measurement, OperationState.Complete, null, searcher.Cookie);
+                        ReportCompletion(measurement, OperationState.Idle, null, searcher.Cookie);
                     }
                     else
                     {
@@ -142,7 +137,7 @@ namespace ConfigurationAgent.Search
                 catch (Exception e)
                 {
                     Log.ErrorException("Searcher {0} unhandled exception. {1}".FormatWith(_searchId, e.Message), e);
-                    ReportCompletion(measurement, OperationState.Error, "Unexpected error. {0}.".FormatWith(e.Message));
+                    ReportCompletion(measurement, OperationState.Failed, "Unexpected error. {0}.".FormatWith(e.Message));
                 }
             }
         }
@@ -158,7 +153,7 @@ namespace ConfigurationAgent.Search
                 _progressCallback(new SearchProgress
                 {
                     SearchId = _searchId,
-                    State = OperationState.Active,
+                    State = OperationState.InProgress,
                     ProgressPercent = percent,
                     FoundLines = foundLines
                 });

@@ -9,6 +9,7 @@ using Configuration.Utils;
 using ConfigurationAgent.Model;
 using MonitorService.Model;
 using MonitorService.Model.Utils;
+using WNet = MonitorService.Model.Utils.WNet;
 using NLog;
 using Dalsanor.Common;
 using Dalsanor.Common.Threading;

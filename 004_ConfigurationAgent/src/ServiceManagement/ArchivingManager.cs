@@ -289,7 +289,7 @@ namespace ConfigurationAgent.ServiceManagement
                                 }
 
                                 var device = configFile.StorageDevices.FirstOrDefault(d => d.Id.Equals(id));
-                                if (!device.IsEnabled)
+                                if (device == null || !device.IsEnabled)
                                 {
                                     Log.Warn("Archiving. Device {0} is disabled. Can't archive the file: {1}", id, file);
                                     continue;

@@ -160,7 +160,7 @@ namespace ConfigurationAgent.ServiceManagement
         {
             try
             {
-                Log.Debug("Stoping Hitachi NAS monitoring");
+                Log.Debug("Stoping NetApp NAS monitoring");
                 ServiceUtil.StopAsync(ServiceName);
                 ServiceUtil.TryChangeStartType(ServiceName, false);
             }

@@ -29,7 +29,7 @@ namespace ConfigurationAgent.ServiceManagement {
         /// <summary>
         /// With SharePoint not installed, the 2013 files and names are used.
         /// </summary>
-        private static readonly SharePointVersion version = SharePointVersions.GetVersion() != SharePointVersion.NotInstalled ? SharePointVersions.GetVersion() : SharePointVersion.SharePoint2013;
+        private static readonly SharePointVersion version = SharePointVersions.GetVersion() != SharePointVersion.Unknown ? SharePointVersions.GetVersion() : SharePointVersion.SharePoint2013;
         /// <summary>
         /// Any other version leaves the file name empty, so the service path becomes just the
         /// assembly folder.

@@ -29,7 +29,7 @@ namespace ConfigurationAgent.ServiceManagement {
                 ServiceFullPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ServiceFileName);
             }
 
-            var hasWindows = configFile.StorageDevices.Any(c => c.IsEnabled && c.DeviceType == StorageDeviceType.WindowsFileServer);
+            var hasWindows = configFile.StorageDevices.Any(c => c.IsEnabled && c.DeviceType == StorageDeviceType.Windows);
 
             // Not installed counts as not running, so the start path installs it.
             var running = IsInstalled()&& IsRunning();
@@ -72,7 +72,7 @@ namespace ConfigurationAgent.ServiceManagement {
         public static bool IsLowDiskSpace(ConfigFile configFile) {
 
             var windowsDevice = configFile.StorageDevices
-                .FirstOrDefault(c => c.IsEnabled && c.DeviceType == StorageDeviceType.WindowsFileServer);
+                .FirstOrDefault(c => c.IsEnabled && c.DeviceType == StorageDeviceType.Windows);
 
             if (windowsDevice == null)
                 return false;

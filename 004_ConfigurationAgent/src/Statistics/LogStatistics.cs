@@ -13,6 +13,7 @@ using NLog;
 using Dalsanor.Common;
 using Dalsanor.Common.Caching;
 using Dalsanor.Common.Threading;
+using CancellationToken = Dalsanor.Common.Threading.CancellationToken;
 
 namespace ConfigurationAgent.Statistics
 {
@@ -96,12 +97,12 @@ namespace ConfigurationAgent.Statistics
         {
             if (_thread == null)
                 return;
-            Log.Info("Stopping service checker");
+            Log.Info("Stopping log statistics updater");
             _cancellationToken.Cancel();
             _wakeUpEvent.Set();
             // If the join times out, only a warning is logged and _thread is still cleared.
             if (!_thread.Join(TimeSpan.FromSeconds(Config.Get("ShutdownTimeoutSec", 10))))
-                Log.Warn("Checker thread did not terminate in a timely manner.");
+                Log.Warn("Log statistics thread did not terminate in a timely manner.");
             _thread = null;
         }
 
@@ -239,7 +240,7 @@ namespace ConfigurationAgent.Statistics
 
             foreach (var device in configFile.StorageDevices)
             {
-                existingItems.Add(device.Name);
+                existingItems.Add(device.Name.MakeEnabled());
 
                 using (var reader = new MonitorStatusReader(device.Name, TimeSpan.FromMilliseconds(Config.Get("MonitorStatusReadTimeoutMsec", 200))))
                 {
@@ -260,7 +261,7 @@ namespace ConfigurationAgent.Statistics
 
                     if (lastCollectingTimeUtc != DateTime.MinValue)
                     {
-                        _lastStatuses[device.Name] = lastCollectingTimeUtc;
+                        _lastStatuses[device.Name.MakeEnabled()] = lastCollectingTimeUtc;
 
                         Counters counters;
                         if (!stats.TryGetValue(device.Name, out counters))

@@ -31,7 +31,7 @@ namespace ConfigurationAgent.Statistics
 
         public static Warning[] CheckFPolicyServerCertificate(ConfigFile configFile)
         {
-            bool useCert = configFile.AgentSettings.FPolicyServerAuth != FPolicyServerAuth.None;
+            bool useCert = configFile.AgentSettings.FPolicyServerAuth != FPolicyServerAuth.NoAuth;
             if (useCert)
             {
                 var certificate = configFile.AgentSettings.FPolicyServerCertificate;
