@@ -2,7 +2,7 @@
  * (advapi32.ResolveName/ResolveSid: AgentService.ResolveAccount, the machine SID of GetStatus, the search's user filter).
  * Accounts are this machine's: the Unix users and groups of /etc/passwd and /etc/group under the machine's domain
  * S-1-5-21-<from /etc/machine-id> with Samba's algorithmic RIDs (user 1000+2*uid, group 1001+2*gid), plus the
- * well-known BUILTIN / NT AUTHORITY accounts. Strings are UTF-16; errors go to errno (Mono's GetLastWin32Error). */
+ * well-known BUILTIN / NT AUTHORITY accounts, and the local accounts of win32/users (installer_netapi32.c) as RIDs 500+. Strings are UTF-16; errors go to errno (Mono's GetLastWin32Error). */
 #include <ctype.h>
 #include <errno.h>
 #include <grp.h>
@@ -146,6 +146,8 @@ int LookupAccountSidW(const uint16_t *systemName, const uint8_t *psid, uint16_t 
     return 0;
 }
 
+int installer_find_user(const char *name);
+
 int LookupAccountNameW(const uint16_t *systemName, const uint16_t *accountName, uint8_t *psid, uint32_t *cbSid,
                        uint16_t *domain, uint32_t *cchDomain, int *peUse)
 {
@@ -173,9 +175,11 @@ int LookupAccountNameW(const uint16_t *systemName, const uint16_t *accountName, 
     {
         struct passwd *pw;
         struct group *gr;
+        int index;
         if (strcasecmp(user, host) == 0 && !slash) use = SidTypeDomain;
         else if ((pw = getpwnam(user)) != NULL) { sid.sub[sid.count++] = 1000 + 2 * (uint32_t)pw->pw_uid; use = SidTypeUser; }
         else if ((gr = getgrnam(user)) != NULL) { sid.sub[sid.count++] = 1001 + 2 * (uint32_t)gr->gr_gid; use = SidTypeGroup; }
+        else if ((index = installer_find_user(user)) >= 0) { sid.sub[sid.count++] = 500 + (uint32_t)index; use = SidTypeUser; }
     }
     if (!use) { errno = ERROR_NONE_MAPPED; return 0; }
 

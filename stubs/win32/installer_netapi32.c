@@ -71,6 +71,16 @@ static int installer_read_users(installer_user *users, int max)
     return count;
 }
 
+/* Index of a local account in win32/users (for LookupAccountNameW), or -1. */
+int installer_find_user(const char *name)
+{
+    static installer_user users[256];
+    int count = installer_read_users(users, 256);
+    for (int i = 0; i < count; i++)
+        if (strcasecmp(users[i].name, name) == 0) return i;
+    return -1;
+}
+
 int NetUserEnum(const uint16_t *server, uint32_t level, uint32_t filter, void **buffer, uint32_t maxLength,
                 uint32_t *entriesRead, uint32_t *totalEntries, uint32_t *resumeHandle)
 {
