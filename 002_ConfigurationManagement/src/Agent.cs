@@ -16,7 +16,6 @@ using MonitorService.Model;
 using MonitorService.Model.Utils;
 using NLog;
 using Dalsanor.Common;
-using ExceptionDetail=MonitorService.Model.ExceptionDetail;
 
 namespace Configuration.Management
 {
@@ -387,8 +386,7 @@ namespace Configuration.Management
 						                                      _syncContext.Call(() => completion(statusException, userState));
 					                                      else
 						                                      _syncContext.Call(() => completion(null, userState));
-				                                      },
-				                                      null);
+				                                      });
 			}, this);
 		}
 
@@ -474,7 +472,7 @@ namespace Configuration.Management
 					Log.Info("Agent settings have been saved successfully. Agent: {0}", this);
 					_iniFileManager.Update(iniFileInfo);
 					_syncContext.Call(() => completion(null, state));
-				});
+				}, userState);
 		}
 
 		public void AddDeviceAsync(StorageDevice storageDevice, Action<Exception, object> completion = null, object userState = null)

@@ -44,10 +44,6 @@ namespace Configuration.Management
 
         #region Methods
 
-        /// <summary>
-        /// The bulk log path stays unexpanded (still holds %ProgramFiles%), while the uniqueness
-        /// check compares against expanded paths.
-        /// </summary>
         public static void FillCommonDefaults(Agent agent, StorageDevice device)
         {
             string defaultLogPath = GetDefaultLogsPath();
@@ -77,8 +73,8 @@ namespace Configuration.Management
         /// </summary>
         private static string ComposeUniqueLogFileName(Agent agent, string directory, string hostName, string mask)
         {
-            // Expanded so the comparison matches device paths stored with environment variables
-            // already resolved.
+            // Expanded, like the stored device paths in the comparison below, so paths stored with or
+            // without environment variables both match.
             directory = Environment.ExpandEnvironmentVariables(directory);
             int dupIndex = 0;
             string fileName;
@@ -90,7 +86,7 @@ namespace Configuration.Management
                 fileName   = mask.FormatWith(hostName, dupIndex == 0 ? "" : dupIndex.ToString());
                 fullPath   = Path.Combine(directory, fileName);
                 dupIndex++;
-            } while (agent.Devices.Any(d => d.BulkLogPath.EqualsNoCase(fullPath)));
+            } while (agent.Devices.Any(d => Environment.ExpandEnvironmentVariables(d.BulkLogPath ?? "").EqualsNoCase(fullPath)));
             
             return fileName;
         }

@@ -312,7 +312,7 @@ namespace Configuration.Management
                     case OperationState.Failed:
                         fails++;
                         break;
-                    case OperationState.Canceled:
+                    case OperationState.Cancelled:
                         cancels++;
                         break;
                     default:
@@ -337,7 +337,7 @@ namespace Configuration.Management
             else if (fails > 0)
                 State = OperationState.Failed;
             else if (cancels > 0)
-                State = OperationState.Canceled;
+                State = OperationState.Cancelled;
             else
                 State = OperationState.Idle;
             // StateChanged is raised on every recomputation, even when State and PercentCompleted

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -16,7 +17,7 @@ namespace Configuration.Management.Client
     /// event-style Async with a completion callback, and the raw Begin/End pair, all going through
     /// the same Channel.
     /// </summary>
-    internal class AgentServiceClient : DuplexClientBase<IAgentService>, IAgentService
+    internal class AgentServiceClient : DuplexClientBase<IAgentService>, IAgentService, IDisposable
     {
         private static readonly Logger Log = LogManager.GetCurrentClassLogger();
         private static readonly Profiler Profiler = ProfilerManager.GetCurrentClassProfiler();
@@ -406,6 +407,53 @@ namespace Configuration.Management.Client
                     }
                 }
             }, state => completion((InvokeAsyncCompletedEventArgs)state), null);
+        }
+
+        /// <summary>
+        /// Under Mono a duplex net.tcp client never sees the end-of-session reply (its callback
+        /// listener consumes it), so Close would wait out the whole CloseTimeout, and a Close that
+        /// times out aborts the listener thread, which may be the caller (a search callback closes
+        /// its client). There the session end is sent and waited for on a thread of its own.
+        /// </summary>
+        public new void Close()
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                base.Close();
+                return;
+            }
+            new Thread(() =>
+            {
+                try
+                {
+                    base.Close();
+                }
+                catch (Exception e)
+                {
+                    Log.Debug("Closing the connection to the agent ended: {0}", e.Message);
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        void IDisposable.Dispose()
+        {
+            Close();
+        }
+
+        /// <summary>
+        /// Mono's Abort creates the channel when none was made yet, which connects again and throws
+        /// when the agent cannot be reached; there is nothing to abort then.
+        /// </summary>
+        public new void Abort()
+        {
+            try
+            {
+                base.Abort();
+            }
+            catch (Exception e) when (Type.GetType("Mono.Runtime") != null)
+            {
+                Log.Debug("No connection to abort: {0}", e.Message);
+            }
         }
 
         /// <summary>

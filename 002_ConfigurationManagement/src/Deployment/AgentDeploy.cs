@@ -361,13 +361,12 @@ namespace Configuration.Management.Deployment
 
                 ExecuteSetup(commandLine, remotePath, logFileName, localLogsDirectory);
                 
-                Log.Info("The Agent was installed.");
+                Log.Info("The credentials were tested.");
             }
             catch (Exception ex)
             {
-                // The message says "install" even though this is the credential test. Callers see
-                // the wrapped text in front of the launcher's message.
-                throw new Exception("Failed to install. {0}".FormatWith(ex.Message), ex);
+                // Callers see the wrapped text in front of the launcher's message.
+                throw new Exception("Failed to test the credentials. {0}".FormatWith(ex.Message), ex);
             }
         }
 

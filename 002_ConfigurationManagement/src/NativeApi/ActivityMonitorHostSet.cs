@@ -29,6 +29,7 @@ namespace Configuration.Management.NativeApi {
                 // Each slot is read as a host and its config freed before the host block itself.
                 var host = (ActivityMonitorHost)Marshal.PtrToStructure(itemPtr, typeof(ActivityMonitorHost));
                 ActivityMonitorHost.Clear(ref host);
+                Marshal.DestroyStructure(itemPtr, typeof(ActivityMonitorHost));
                 Marshal.FreeHGlobal(itemPtr);
             }
             Marshal.FreeHGlobal(set.hosts);

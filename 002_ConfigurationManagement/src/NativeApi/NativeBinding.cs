@@ -85,8 +85,9 @@ namespace Configuration.Management.NativeApi
             try
             {
                 // The latch counts one signal per agent, so each RefreshAsync callback must fire
-                // exactly once for WaitOne to finish early.
-                using ( var o = new CountdownLatch( this._agentManager.Agents.Count ) )
+                // exactly once for WaitOne to finish early. It is not disposed: a callback may
+                // signal it after the wait has timed out.
+                var o = new CountdownLatch( this._agentManager.Agents.Count );
                 {
                     foreach ( var a in this._agentManager.Agents )
                     {
@@ -155,7 +156,7 @@ namespace Configuration.Management.NativeApi
 
                         // Counters may be missing for a device, in which case DateTime.MinValue is
                         // reported as the last event time.
-                        var counters = a.Status.GetCountersForHostName( d.Name.SectionName );
+                        var counters = a.Status?.GetCountersForHostName( d.Name.SectionName );
                         ActivityMonitorHost.SetEventRecevedTime( ref h, counters != null ? counters.LastUpdateUtc : DateTime.MinValue );
                         ActivityMonitorHost.SetHostName( ref h, d.Host );
                         ActivityMonitorHost.SetMessage( ref h, a.ErrorMessage );
@@ -191,9 +192,8 @@ namespace Configuration.Management.NativeApi
                     try
                     {
                         Marshal.StructureToPtr( hostSet, pHostSet, false );
-                        // The pointer is always written as 64 bits, even when called through
-                        // GetMonitoredHosts32.
-                        Marshal.WriteInt64( new IntPtr( (long) pdata ), pHostSet.ToInt64() );
+                        // The pointer is written with the process's pointer size.
+                        Marshal.WriteIntPtr( pdata, pHostSet );
                     }
                     catch
                     {
@@ -412,10 +412,10 @@ namespace Configuration.Management.NativeApi
                 case StorageDeviceType.NetApp:
                     return ActivityMonitorPlatform.ActivityMonitorPlatform_NetApp;
 
-                case StorageDeviceType.EMCCelerra:
+                case StorageDeviceType.Celerra:
                     return ActivityMonitorPlatform.ActivityMonitorPlatform_EmcCelerra;
 
-                case StorageDeviceType.EMCIsilon:
+                case StorageDeviceType.Isilon:
                     return ActivityMonitorPlatform.ActivityMonitorPlatform_EmcIsilon;
 
                 case StorageDeviceType.Hitachi:
@@ -424,7 +424,7 @@ namespace Configuration.Management.NativeApi
                 case StorageDeviceType.SharePoint:
                     return ActivityMonitorPlatform.ActivityMonitorPlatform_SharePoint;
 
-                case StorageDeviceType.EMCUnity:
+                case StorageDeviceType.Unity:
                     return ActivityMonitorPlatform.ActivityMonitorPlatform_EmcUnity;
 
                 case StorageDeviceType.Nasuni:
@@ -436,13 +436,13 @@ namespace Configuration.Management.NativeApi
 
 
         /// <summary>
-        /// Releases the contents of the set at data; the block holding the set itself is not freed
-        /// here.
+        /// Releases the contents of the set at data and the block holding the set itself.
         /// </summary>
         private void DestroyMonitoredHosts( IntPtr data )
         {
             var v = (ActivityMonitorHostSet) Marshal.PtrToStructure( data, typeof( ActivityMonitorHostSet ) );
             ActivityMonitorHostSet.Clear( ref v );
+            Marshal.FreeHGlobal( data );
         }
 
         private List<DeviceInfo> GetDevices()
@@ -461,10 +461,10 @@ namespace Configuration.Management.NativeApi
             {
                 if ( value == 0 )
                     this._agentManager.SetTraceLevelAsync(
-                        ServiceTraceLevel.Information );
+                        ServiceTraceLevel.Info );
                 else
                     this._agentManager.SetTraceLevelAsync(
-                        ServiceTraceLevel.Verbose );
+                        ServiceTraceLevel.Trace );
 
             }
             catch ( System.Exception ex )

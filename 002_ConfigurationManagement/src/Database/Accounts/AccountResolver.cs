@@ -203,8 +203,8 @@ namespace Configuration.Management.Database.Accounts
         private static void CacheAndNotifyFailure(SecurityIdentifier sid)
         {
             // Failures are cached with a short time to live, 15 seconds by default, so they are
-            // tried again soon. The config key is the same one used for the success TTL.
-            Cache.Put(sid, string.Empty, TimeSpan.FromSeconds(Config.Get("ResolvedAccountsCacheSuccessTTLSec", 15)));
+            // tried again soon.
+            Cache.Put(sid, string.Empty, TimeSpan.FromSeconds(Config.Get("ResolvedAccountsCacheFailureTTLSec", 15)));
             NotifyFailure(sid);
         }
 

@@ -285,8 +285,7 @@ namespace Configuration.Management.Database.Data
             }
 
             List<DateTimeRange> list = GenerateValues(startIndex, pageSize);
-            // The overall count reported here is only the size of this page.
-            overallCount = list.Count; // count is local and known anyway
+            overallCount = FetchCount(false);
 
             return list;
         }

@@ -20,10 +20,6 @@ namespace Configuration.Management.Database.SearchResult
         public DateTime Timestamp { get; set; }
         public string Host { get; set; }
         public string Operation { get; set; }
-        /// <summary>
-        /// Written to the UserName column on insert, which a by-name read does not map back to
-        /// User.
-        /// </summary>
         public string User { get; set; }
         public string ObjectType { get; set; }
         public string Path { get; set; }

@@ -47,7 +47,7 @@ namespace Configuration.Management.Database.SearchResult
         /// entries.
         /// </summary>
         public InMemoryCache<string, UserDetails> Users { get; } = new InMemoryCache<string, UserDetails>(
-                sizeLimit: Config.Get("Search.UsersCacheSize", 1000000u));
+                maxSize: Config.Get("Search.UsersCacheSize", 1000000u));
         /// <summary>
         /// Maximum number of events kept; zero or less means no limit.
         /// </summary>
@@ -120,7 +120,7 @@ namespace Configuration.Management.Database.SearchResult
                 using (var conn = GetConnection(false))
                 {
                     var insertSql =
-                    @"insert into SearchResults (Line,AgentName,AgentId,Timestamp,Host,Operation,UserName,ObjectType,Path,NewPath,UncPath,UncNewPath,ClientIp,IOType,ShareName,Protocol,ProtocolVersion) 
+                    @"insert into SearchResults (Line,AgentName,AgentId,Timestamp,Host,Operation,User,ObjectType,Path,NewPath,UncPath,UncNewPath,ClientIp,IOType,ShareName,Protocol,ProtocolVersion) 
                                          values (@Line,@AgentName,@AgentId,@Timestamp,@Host,@Operation,@UserName,@ObjectType,@Path,@NewPath,@UncPath,@UncNewPath,@ClientIp,@IOType,@ShareName,@Protocol,@ProtocolVersion)";
                     // The commands are prepared once and reused for every row of the batch.
                     var insertCmd = new SQLiteCommand(insertSql, conn);

@@ -9,6 +9,8 @@ using System.Threading;
 
 namespace Configuration.Management.Database.Utils
 {
+    using Monitor = System.Threading.Monitor;
+
     /// <summary>
     /// Runs all work on one connection inside a long-lived transaction that is committed every
     /// CommitInterval operations, trading durability of the last few writes for speed.
