@@ -83,33 +83,5 @@ namespace IO.Swagger.Model
         /// </summary>
         [DataMember(Name = "routing_key", EmitDefaultValue = false)]
         public string RoutingKey { get; set; }
-
-        /// <summary>
-        /// Returns the string presentation of the object
-        /// </summary>
-        public override string ToString()
-        {
-            var sb = new StringBuilder();
-            sb.Append("class AMQPAuditDestination {\n");
-            sb.Append("  Name: ").Append(Name).Append("\n");
-            sb.Append("  Host: ").Append(Host).Append("\n");
-            sb.Append("  Port: ").Append(Port).Append("\n");
-            sb.Append("  CaCert: ").Append(CaCert).Append("\n");
-            sb.Append("  Username: ").Append(Username).Append("\n");
-            sb.Append("  Password: ").Append(Password).Append("\n");
-            sb.Append("  Vhost: ").Append(Vhost).Append("\n");
-            sb.Append("  Exchange: ").Append(Exchange).Append("\n");
-            sb.Append("  RoutingKey: ").Append(RoutingKey).Append("\n");
-            sb.Append("}\n");
-            return sb.ToString();
-        }
-
-        /// <summary>
-        /// Returns the JSON string presentation of the object
-        /// </summary>
-        public string ToJson()
-        {
-            return JsonConvert.SerializeObject(this, Formatting.Indented);
-        }
     }
 }

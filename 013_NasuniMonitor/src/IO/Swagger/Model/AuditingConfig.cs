@@ -178,37 +178,6 @@ namespace IO.Swagger.Model
         public string Read { get; set; }
 
         /// <summary>
-        /// Returns the string presentation of the object
-        /// </summary>
-        public override string ToString()
-        {
-            var sb = new StringBuilder();
-            sb.Append("class AuditingConfig {\n");
-            sb.Append("  Volume: ").Append(Volume).Append("\n");
-            sb.Append("  Enabled: ").Append(Enabled).Append("\n");
-            sb.Append("  Collapse: ").Append(Collapse).Append("\n");
-            sb.Append("  DaysToKeep: ").Append(DaysToKeep).Append("\n");
-            sb.Append("  OutputType: ").Append(OutputType).Append("\n");
-            sb.Append("  Destination: ").Append(Destination).Append("\n");
-            sb.Append("  PathBlacklist: ").Append(PathBlacklist == null ? "" : string.Join(", ", PathBlacklist)).Append("\n");
-            sb.Append("  PathWhitelist: ").Append(PathWhitelist == null ? "" : string.Join(", ", PathWhitelist)).Append("\n");
-            sb.Append("  UserBlacklistEnabled: ").Append(UserBlacklistEnabled).Append("\n");
-            sb.Append("  UserBlacklist: ").Append(UserBlacklist == null ? "" : string.Join(", ", UserBlacklist)).Append("\n");
-            sb.Append("  ProtocolWhitelist: ").Append(ProtocolWhitelist == null ? "" : string.Join(", ", ProtocolWhitelist)).Append("\n");
-            sb.Append("  PathWhitelistEnabled: ").Append(PathWhitelistEnabled).Append("\n");
-            sb.Append("  Create: ").Append(Create).Append("\n");
-            sb.Append("  Delete: ").Append(Delete).Append("\n");
-            sb.Append("  Rename: ").Append(Rename).Append("\n");
-            sb.Append("  Close: ").Append(Close).Append("\n");
-            sb.Append("  Security: ").Append(Security).Append("\n");
-            sb.Append("  Metadata: ").Append(Metadata).Append("\n");
-            sb.Append("  Write: ").Append(Write).Append("\n");
-            sb.Append("  Read: ").Append(Read).Append("\n");
-            sb.Append("}\n");
-            return sb.ToString();
-        }
-
-        /// <summary>
         /// Returns the JSON string presentation of the object
         /// </summary>
         public string ToJson()
