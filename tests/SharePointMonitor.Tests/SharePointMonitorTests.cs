@@ -224,7 +224,10 @@ namespace SharePointMonitor.Tests
             Assert.NotNull(checkOut);
             Assert.Equal("Bob", checkOut.UserName);
             Assert.Single(_run.Output.Of(SPAuditEventType.CheckIn));
-            var polling = File.ReadAllText(Path.Combine(_run.DataDirectoryPath, @"Data\polling.xml"));
+            // The polling file is rewritten after the poll's events are handed on.
+            var polling = "";
+            for (int i = 0; i < 50 && !polling.Contains("<Host HostId="); i++, Thread.Sleep(100))
+                try { polling = File.ReadAllText(Path.Combine(_run.DataDirectoryPath, @"Data\polling.xml")); } catch (IOException) { }
             Assert.Contains("<Host HostId=\"3f2a6c1e-8d4b-4e7a-9c10-5b6d7e8f9a01\" />", polling);
         }
     }
