@@ -187,10 +187,10 @@ namespace ConfigurationAgent.Tests
 
         /// <summary>
         /// A second agent: the program itself, copied with its own settings and started by the
-        /// running agent as a service of this machine (mono-service). Returns its port once it
-        /// answers.
+        /// running agent as a service of this machine (mono-service). Returns the first channel that
+        /// it answers (a new connection right after an aborted one can hang under Mono).
         /// </summary>
-        public int StartAgentService(IAgentService agent, string name, string adminGroup)
+        public IAgentService StartAgentService(IAgentService agent, string name, string adminGroup)
         {
             var dir = Directory.CreateDirectory(Path.Combine(Root, name)).FullName;
             foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
@@ -209,25 +209,27 @@ namespace ConfigurationAgent.Tests
 
             agent.StartService(name, true);
             WaitUntil(() => agent.GetServicesInfo(new[] { name }).Single().Status == ServiceStatus.Running);
+            IAgentService answering = null;
             WaitUntil(() =>
             {
                 IAgentService second = null;
                 try
                 {
                     second = Connect(port);
-                    return second.ResolveAccount(@"BUILTIN\Administrators").Successful;
+                    if (second.ResolveAccount(@"BUILTIN\Administrators").Successful)
+                    {
+                        answering = second;
+                        return true;
+                    }
                 }
                 catch (Exception e) when (e is CommunicationException || e is SocketException)
                 {
-                    return false;
                 }
-                finally
-                {
-                    if (second != null)
-                        Close(second);
-                }
+                if (second != null)
+                    ((IClientChannel)second).Abort();
+                return false;
             });
-            return port;
+            return answering;
         }
 
         public static int FreePort()

@@ -105,7 +105,7 @@ namespace ConfigurationAgent.Tests
             var agent = _fixture.Connect();
             try
             {
-                var second = AgentFixture.Connect(_fixture.StartAgentService(agent, name, "root"));
+                var second = _fixture.StartAgentService(agent, name, "root");
                 try
                 {
                     var result = second.TestSharePoint("http://sp.local", @"NT AUTHORITY\SYSTEM", "secret");

@@ -83,8 +83,7 @@ namespace ConfigurationAgent.Tests
             var agent = _fixture.Connect();
             try
             {
-                var port = _fixture.StartAgentService(agent, name, "nogroup");
-                var refused = AgentFixture.Connect(port);
+                var refused = _fixture.StartAgentService(agent, name, "nogroup");
                 try
                 {
                     Assert.True(refused.ResolveAccount("root").Successful);
