@@ -35,6 +35,7 @@ namespace IBM.Selnetec.BaseForms
             this.groupBoxBottom.Controls.Add(this.buttonBack);
             this.groupBoxBottom.Controls.Add(this.buttonNext);
             this.groupBoxBottom.Controls.Add(this.buttonCancel);
+            this.groupBoxBottom.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.groupBoxBottom.Location = new System.Drawing.Point(0, 324);
             this.groupBoxBottom.Name = "groupBoxBottom";
             this.groupBoxBottom.Size = new System.Drawing.Size(674, 68);
@@ -44,7 +45,7 @@ namespace IBM.Selnetec.BaseForms
             // buttonBack
             // 
             this.buttonBack.DialogResult = System.Windows.Forms.DialogResult.No;
-            this.buttonBack.Location = new System.Drawing.Point(420, 26);
+            this.buttonBack.Location = new System.Drawing.Point(384, 26);
             this.buttonBack.Name = "buttonBack";
             this.buttonBack.Size = new System.Drawing.Size(87, 31);
             this.buttonBack.TabIndex = 1;
@@ -53,7 +54,7 @@ namespace IBM.Selnetec.BaseForms
             // 
             // buttonNext
             // 
-            this.buttonNext.Location = new System.Drawing.Point(506, 26);
+            this.buttonNext.Location = new System.Drawing.Point(470, 26);
             this.buttonNext.Name = "buttonNext";
             this.buttonNext.Size = new System.Drawing.Size(87, 31);
             this.buttonNext.TabIndex = 0;
@@ -63,7 +64,7 @@ namespace IBM.Selnetec.BaseForms
             // buttonCancel
             // 
             this.buttonCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.buttonCancel.Location = new System.Drawing.Point(608, 26);
+            this.buttonCancel.Location = new System.Drawing.Point(572, 26);
             this.buttonCancel.Name = "buttonCancel";
             this.buttonCancel.Size = new System.Drawing.Size(87, 31);
             this.buttonCancel.TabIndex = 2;

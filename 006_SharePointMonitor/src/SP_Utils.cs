@@ -163,7 +163,7 @@ namespace SharePointMonitor
         internal static string GetItemTitle(SP_AuditEntry entry)
         {
             var title = string.Empty;
-            if (entry.ItemType == SPAuditItemType.Item || entry.ItemType == SPAuditItemType.ListItem)
+            if (entry.ItemType == SPAuditItemType.Document || entry.ItemType == SPAuditItemType.ListItem)
             {
                 using (var site = new SP_Site(entry.SiteId))
                 using (var web = TryGetWeb(site, entry.DocLocation))
@@ -368,7 +368,7 @@ namespace SharePointMonitor
                 var minor = GetTagValue("Minor", e.EventData);
                 return string.Format("A document is checked in. The new version of the document: {0}.{1}", major, minor);
             }
-            if (e.EventType == SPAuditEventType.DocCopy)
+            if (e.EventType == SPAuditEventType.Copy)
             {
                 return string.Format("The audited item is copied. The URL of the target copy: {0}", e.EventData);
             }
@@ -410,7 +410,7 @@ namespace SharePointMonitor
                 }
                 return string.Format("Site searched, invalid event data: {0}", e.EventData);
             }
-            if (e.EventType == SPAuditEventType.SiteGroupAdd)
+            if (e.EventType == SPAuditEventType.SecGroupCreate)
             {
                 // The group cache is refreshed from the server before the message is built, so the
                 // new group can be resolved by later events.
@@ -421,7 +421,7 @@ namespace SharePointMonitor
                 var user = GetUserById(GetTagValue("user", e.EventData), w);
                 return string.Format("A group '{0}' (id={1}) is created for the site by user '{2}'", title, groupId, user);
             }
-            if (e.EventType == SPAuditEventType.SiteGroupDelete)
+            if (e.EventType == SPAuditEventType.SecGroupDelete)
             {
                 var groupId = GetTagValue("groupid", e.EventData);
                 // The name is read before the cache is refreshed, since the deleted group is gone
@@ -435,7 +435,7 @@ namespace SharePointMonitor
 
                 return string.Format("A group '{2}' id={0} is deleted for the site by user '{1}'", groupId, e.UserName, groupTitle);
             }
-            if (e.EventType == SPAuditEventType.SiteGroupUserAdd)
+            if (e.EventType == SPAuditEventType.SecGroupMemberAdd)
             {
                 SPCacheUsers.Instance.Init(w.Site.ID, w.SiteUsers.Select(u => new KeyValuePair<int, string>(u.ID, u.Name)));
                 // Site collection administrator changes have a "<siteadmin" payload with a "user"
@@ -452,7 +452,7 @@ namespace SharePointMonitor
                 var userTitle = GetUserById(GetTagValue("userid", e.EventData), w);
                 return string.Format("User '{2}' was added to group '{0}' (id={1})", groupTitle, groupId, userTitle);
             }
-            if (e.EventType == SPAuditEventType.SiteGroupUserDelete)
+            if (e.EventType == SPAuditEventType.SecGroupMemberDel)
             {
                 if (e.EventData.StartsWith("<siteadmin", StringComparison.OrdinalIgnoreCase))
                 {
@@ -464,17 +464,17 @@ namespace SharePointMonitor
                 var userTitle = GetUserById(GetTagValue("user", e.EventData), w);
                 return string.Format("User '{2}' was removed from group '{0}' (id={1})", groupTitle, groupId, userTitle);
             }
-            if (e.EventType == SPAuditEventType.InheritanceBreak)
+            if (e.EventType == SPAuditEventType.SecRoleBindBreakInherit)
             {
                 var url = e.SiteUrl + "/" + GetTagValue("url", e.EventData);
                 return string.Format("Disabled permissions inheritance for: {0}", url);
             }
-            if (e.EventType == SPAuditEventType.InheritanceReset)
+            if (e.EventType == SPAuditEventType.SecRoleBindInherit)
             {
                 var url = e.SiteUrl + "/" + GetTagValue("url", e.EventData);
                 return string.Format("Enabled permissions inheritance for: {0}", url);
             }
-            if (e.EventType == SPAuditEventType.RawAclUpdate)
+            if (e.EventType == SPAuditEventType.SecRoleBindUpdate)
             {
                 bool remove = GetTagValue("operation", e.EventData).ToLower() == "ensure removed";
                 var role = GetRoleById(GetTagValue("roleid", e.EventData), w);
@@ -501,7 +501,7 @@ namespace SharePointMonitor
                     isGroup ? "Group" : "Username",
                     remove ? "removed" : "given");
             }
-            if (e.EventType == SPAuditEventType.RoleDefAdd)
+            if (e.EventType == SPAuditEventType.SecRoleDefCreate)
             {
                 // Role cache is refreshed first so the new role id resolves in later events.
                 SPCacheRoles.Instance.Init(w.Site.ID, w.RoleDefinitions.Select(r => new KeyValuePair<int, string>(r.Id, r.Name)));
@@ -515,7 +515,7 @@ namespace SharePointMonitor
 
                 return string.Format("'{0}' (id={1}) role has been created with '{2}' Permissions", roleName, roleId, perm);
             }
-            if (e.EventType == SPAuditEventType.RoleDefDelete)
+            if (e.EventType == SPAuditEventType.SecRoleDefDelete)
             {
                 var roleId = GetTagValue("id", e.EventData);
                 // Resolved before the refresh, because afterwards the deleted role is no longer in
@@ -529,7 +529,7 @@ namespace SharePointMonitor
                 SPCacheRoles.Instance.Init(w.Site.ID, w.RoleDefinitions.Select(r => new KeyValuePair<int, string>(r.Id, r.Name)));
                 return string.Format("'{1}' id={0} role has been deleted.", roleId, role);
             }
-            if (e.EventType == SPAuditEventType.RoleDefUpdate)
+            if (e.EventType == SPAuditEventType.SecRoleDefModify)
             {
                 SPCacheRoles.Instance.Init(w.Site.ID, w.RoleDefinitions.Select(r => new KeyValuePair<int, string>(r.Id, r.Name)));
 

@@ -84,15 +84,15 @@ namespace IBM.Selnetec.Installer
             // 
             // buttonCancel
             // 
-            this.buttonCancel.Location = new System.Drawing.Point(608, 26);
+            this.buttonCancel.Location = new System.Drawing.Point(572, 26);
             // 
             // buttonNext
             // 
-            this.buttonNext.Location = new System.Drawing.Point(506, 26);
+            this.buttonNext.Location = new System.Drawing.Point(470, 26);
             // 
             // buttonBack
             // 
-            this.buttonBack.Location = new System.Drawing.Point(420, 26);
+            this.buttonBack.Location = new System.Drawing.Point(384, 26);
             // 
             // groupBoxBottom
             // 

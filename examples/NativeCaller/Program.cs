@@ -36,7 +36,7 @@ namespace NativeCaller
             var binding = new NativeBinding();
             binding.SetLogger64((ulong) Marshal.GetFunctionPointerForDelegate(NativeLog).ToInt64());
 
-            IntPtr slot = Marshal.AllocHGlobal(IntPtr.Size);
+            IntPtr slot = Marshal.AllocHGlobal(8);   // the 8-byte slot GetMonitoredHosts writes
             try
             {
                 int r = binding.GetMonitoredHosts64("", (ulong) slot.ToInt64());

@@ -32,7 +32,7 @@ namespace Configuration.Management.Tests
         private int GetHosts(string hostName, out List<KeyValuePair<ActivityMonitorHost, ActivityMonitorHostConfig>> hosts)
         {
             hosts = new List<KeyValuePair<ActivityMonitorHost, ActivityMonitorHostConfig>>();
-            IntPtr slot = Marshal.AllocHGlobal(IntPtr.Size);
+            IntPtr slot = Marshal.AllocHGlobal(8);   // the 8-byte slot GetMonitoredHosts writes
             try
             {
                 int r = _agent.Binding.GetMonitoredHosts64(hostName, (ulong) slot.ToInt64());

@@ -29,6 +29,7 @@ namespace Installer.Tests
             File.WriteAllText(Path.Combine(payload, "FAMforNASConfiguration.exe"), "configuration");
             List<string> pages = new List<string>();
             Exception driverError = null;
+            string log;
 
             try
             {
@@ -70,6 +71,7 @@ namespace Installer.Tests
                     };
                     driver.Start();
                     installer.Run(null);
+                    log = File.ReadAllText(installer.LogFileName);
                 }
             }
             finally
@@ -101,6 +103,9 @@ namespace Installer.Tests
             System.Diagnostics.ProcessStartInfo launch = (System.Diagnostics.ProcessStartInfo)appProc.GetValue(null);
             appProc.SetValue(null, null);
             Assert.Equal(Path.Combine(installed, "FAMforNASConfiguration.exe"), launch.FileName);
+
+            // The Start-menu link needs the shell's ShellLink class, which Mono lacks: tried, logged, and the install goes on.
+            Assert.Contains("[Link] FAM for NAS Configuration.lnk not created", log);
         }
     }
 }

@@ -25,8 +25,8 @@ xdotool mousemove 338 458 click 1; typ $WORK/taken; xdotool key Return; step "lo
 xdotool mousemove 338 458 click 1; xdotool key End; xdotool key --repeat 80 BackSpace; typ $WORK/dest; xdotool key Return; step "location $WORK/dest, Next"
 xwd -root -silent | convert xwd:- $WORK/useraccount.png
 xdotool key Return; step "user account Local System, Next"
-xdotool mousemove 721 541 click 1; step "option nothing chosen (refused)"
-xdotool mousemove 240 324 click 1; sleep 1; xdotool mousemove 721 541 click 1; step "option NAS, Next"
+xdotool mousemove 685 541 click 1; step "option nothing chosen (refused)"
+xdotool mousemove 240 324 click 1; sleep 1; xdotool mousemove 685 541 click 1; step "option NAS, Next"
 xdotool key Return; step "appliance address empty (refused)"
 xdotool mousemove 568 386 click 1; typ 127.0.0.1; xdotool key Return; step "appliance address 127.0.0.1, Next"
 xdotool key Return; step "launch option, Install"

@@ -84,7 +84,7 @@ namespace SharePointMonitor.Tests
             var monitor = MonitorService.App.GetActivityMonitor("SharePointMonitor45.dll");
             _thread = new Thread(() => monitor.Monitor(this, _cancel));
             _thread.Start();
-            Output.WaitFor(e => e.EventType == SPAuditEventType.InheritanceReset);
+            Output.WaitFor(e => e.EventType == SPAuditEventType.SecRoleBindInherit);
         }
 
         public string DataDirectoryPath { get; private set; }
@@ -193,24 +193,24 @@ namespace SharePointMonitor.Tests
         [Fact]
         public void GroupEventsNameTheGroupAndTheUsers()
         {
-            Assert.Equal("A group 'Reviewers' (id=10) is created for the site by user 'Alice'", _run.Output.Of(SPAuditEventType.SiteGroupAdd).Single().Param);
-            Assert.Equal("User 'Bob' was added to group 'Team Members' (id=5)", _run.Output.Of(SPAuditEventType.SiteGroupUserAdd).Single().Param);
+            Assert.Equal("A group 'Reviewers' (id=10) is created for the site by user 'Alice'", _run.Output.Of(SPAuditEventType.SecGroupCreate).Single().Param);
+            Assert.Equal("User 'Bob' was added to group 'Team Members' (id=5)", _run.Output.Of(SPAuditEventType.SecGroupMemberAdd).Single().Param);
         }
 
         [Fact]
         public void RoleEventsNameTheRoleItsPermissionsAndThePrincipal()
         {
-            var roleAdd = _run.Output.Of(SPAuditEventType.RoleDefAdd).Single();
+            var roleAdd = _run.Output.Of(SPAuditEventType.SecRoleDefCreate).Single();
             Assert.Equal("'Approvers' (id=1073741930) role has been created with 'ApproveItems' Permissions", roleAdd.Param);
             Assert.Equal(new[] { "System Account", @"SHAREPOINT\system", "S-1-0-0" }, new[] { roleAdd.UserName, roleAdd.UserLogin, roleAdd.UserSid });
-            Assert.Equal("Group 'Team Members' was given 'Contribute' permission", _run.Output.Of(SPAuditEventType.RawAclUpdate).Single().Param);
+            Assert.Equal("Group 'Team Members' was given 'Contribute' permission", _run.Output.Of(SPAuditEventType.SecRoleBindUpdate).Single().Param);
         }
 
         [Fact]
         public void InheritanceEventsNameTheUrl()
         {
-            Assert.Equal("Disabled permissions inheritance for: http://sp.local/team/Shared Documents", _run.Output.Of(SPAuditEventType.InheritanceBreak).Single().Param);
-            Assert.Equal("Enabled permissions inheritance for: http://sp.local/team/Shared Documents", _run.Output.Of(SPAuditEventType.InheritanceReset).Single().Param);
+            Assert.Equal("Disabled permissions inheritance for: http://sp.local/team/Shared Documents", _run.Output.Of(SPAuditEventType.SecRoleBindBreakInherit).Single().Param);
+            Assert.Equal("Enabled permissions inheritance for: http://sp.local/team/Shared Documents", _run.Output.Of(SPAuditEventType.SecRoleBindInherit).Single().Param);
         }
 
         [Fact]
@@ -287,6 +287,9 @@ namespace SharePointMonitor.Tests
                     Assert.Equal(new[] { "20250602T090000", "sp.local", "6b1c5b4e-1f0a-4c55-9d0e-2a7d6f3e8c11", "Team Site", "http://sp.local", "team/Shared Documents/plan.docx", "7", "Alice" },
                         checkIn.Take(8).ToArray());
                     Assert.Equal("A document is checked in. The new version of the document: 2.0", checkIn.Last());
+                    // Event and item types by the server's names.
+                    Assert.Contains("Document", checkIn);
+                    Assert.Contains(lines, l => l.Split('\t').Contains("SecGroupMemberAdd"));
                 }
                 Assert.True(File.Exists(Path.Combine(dir, @"Data\polling.xml")));
             }

@@ -88,14 +88,12 @@ namespace Configuration.Management.NativeApi
                 // exactly once for WaitOne to finish early. It is not disposed: a callback may
                 // signal it after the wait has timed out.
                 var o = new CountdownLatch( this._agentManager.Agents.Count );
+                foreach ( var a in this._agentManager.Agents )
                 {
-                    foreach ( var a in this._agentManager.Agents )
-                    {
-                        a.RefreshAsync( true, ( e, o1 ) => o.Signal() );
-                    }
-
-                    o.WaitOne( TimeSpan.FromSeconds( 30 ) );
+                    a.RefreshAsync( true, ( e, o1 ) => o.Signal() );
                 }
+
+                o.WaitOne( TimeSpan.FromSeconds( 30 ) );
             }
             catch ( System.Exception ex )
             {
@@ -192,8 +190,9 @@ namespace Configuration.Management.NativeApi
                     try
                     {
                         Marshal.StructureToPtr( hostSet, pHostSet, false );
-                        // The pointer is written with the process's pointer size.
-                        Marshal.WriteIntPtr( pdata, pHostSet );
+                        // The pointer is always written as 64 bits, even when called through
+                        // GetMonitoredHosts32.
+                        Marshal.WriteInt64( new IntPtr( (long) pdata ), pHostSet.ToInt64() );
                     }
                     catch
                     {

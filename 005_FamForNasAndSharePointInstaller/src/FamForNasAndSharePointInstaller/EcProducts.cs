@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Resources;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 
@@ -16,8 +17,8 @@ namespace FamForNasAndSharePointInstaller
     /// Settings and install steps shared by the four editions (EcNAS, EcSharePoint, FamNAS,
     /// FamSharePoint); each edition's constructor fills the fields. Install copies the edition's
     /// files (the folder named after the product beside the installer) into the destination,
-    /// renames the swidtag file, registers the Windows service, writes the settings file and sets
-    /// the program to start afterwards.
+    /// renames the swidtag file, registers the Windows service, writes the settings file, creates
+    /// the Start-menu link and sets the program to start afterwards.
     /// </summary>
     public class EcProducts : famForNasAndSharePointInstaller
     {
@@ -99,6 +100,7 @@ namespace FamForNasAndSharePointInstaller
 
             RegisterService();
             WriteSettings();
+            CreateLink();
 
             if (m_LaunchExe)
             {
@@ -145,6 +147,37 @@ namespace FamForNasAndSharePointInstaller
             WriteLog(TextLogEntryType.Information, "Service", ServiceName + " registered as \"" + m_ServiceDisplayName + "\" running as " + (m_UserName ?? "LocalSystem"));
         }
 
+        /// <summary>
+        /// Creates the Start-menu link to the configuration utility through the shell's ShellLink
+        /// class; where the class is missing (no Windows shell) the failure is logged and the
+        /// install goes on.
+        /// </summary>
+        protected void CreateLink()
+        {
+            string link = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms), IniLinkName + ".lnk");
+            try
+            {
+                Guid shellLinkClass = new Guid("00021401-0000-0000-C000-000000000046");
+                Guid shellLinkInterface = typeof(IShellLinkW).GUID;
+                object instance;
+                Marshal.ThrowExceptionForHR(CoCreateInstance(ref shellLinkClass, IntPtr.Zero, 1 /* CLSCTX_INPROC_SERVER */, ref shellLinkInterface, out instance));
+                IShellLinkW shellLink = (IShellLinkW)instance;
+                shellLink.SetPath(Path.Combine(m_DestinationFolder, ConfigurationFileName));
+                shellLink.SetArguments(IniLinkArguments);
+                shellLink.SetDescription(IniLinkDescription);
+                shellLink.SetWorkingDirectory(m_DestinationFolder);
+                Marshal.ThrowExceptionForHR(((IPersistFile)shellLink).Save(link, true));
+                WriteLog(TextLogEntryType.Information, "Link", link + " created");
+            }
+            catch (Exception ex)
+            {
+                WriteLog(TextLogEntryType.Warning, "Link", link + " not created: " + ex.Message);
+            }
+        }
+
+        [DllImport("ole32.dll")]
+        private static extern int CoCreateInstance(ref Guid classId, IntPtr outer, uint context, ref Guid interfaceId, [MarshalAs(UnmanagedType.Interface)] out object instance);
+
         /// <summary>Writes the values of the installation into the settings file of the destination folder.</summary>
         protected void WriteSettings()
         {
@@ -160,11 +193,6 @@ namespace FamForNasAndSharePointInstaller
             ini.AppendLine("[Service]");
             ini.AppendLine("Name=" + ServiceName);
             ini.AppendLine("Account=" + (m_UserName ?? "LocalSystem"));
-            ini.AppendLine("[Link]");
-            ini.AppendLine("Name=" + IniLinkName);
-            ini.AppendLine("Description=" + IniLinkDescription);
-            ini.AppendLine("Target=" + Path.Combine(m_DestinationFolder, ConfigurationFileName));
-            ini.AppendLine("Arguments=" + IniLinkArguments);
 
             File.WriteAllText(Path.Combine(m_DestinationFolder, SettingsFileName), ini.ToString());
         }

@@ -53,10 +53,6 @@ namespace MonitorService.Model.SharePointTypes
 
     public enum SPAuditItemType
     {
-        /// <summary>
-        /// A document library item: the same value as Document.
-        /// </summary>
-        Item = 1,
         Document = 1,
         ListItem = 3,
         List = 4,
@@ -196,32 +192,6 @@ namespace MonitorService.Model.SharePointTypes
         /// </summary>
         [IsRegularOrPermission(IsRegularOrPermission.Regular)]
         Custom = 100,
-        /// <summary>
-        /// Names the event enrichment uses for the server events whose event data they read: the
-        /// copy target URL, the group, member, role definition, role binding and inheritance tags.
-        /// </summary>
-        [IsRegularOrPermission(IsRegularOrPermission.Regular)]
-        DocCopy = Copy,
-        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
-        SiteGroupAdd = SecGroupCreate,
-        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
-        SiteGroupDelete = SecGroupDelete,
-        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
-        SiteGroupUserAdd = SecGroupMemberAdd,
-        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
-        SiteGroupUserDelete = SecGroupMemberDel,
-        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
-        RoleDefAdd = SecRoleDefCreate,
-        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
-        RoleDefDelete = SecRoleDefDelete,
-        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
-        RoleDefUpdate = SecRoleDefModify,
-        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
-        RawAclUpdate = SecRoleBindUpdate,
-        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
-        InheritanceReset = SecRoleBindInherit,
-        [IsRegularOrPermission(IsRegularOrPermission.Permission)]
-        InheritanceBreak = SecRoleBindBreakInherit,
         /// <summary>
         /// Events with their own event data (a location, a new name, search rows, a search
         /// query) that no server value above carries; they come after Custom.
