@@ -2,16 +2,15 @@
 """Stand-in for a Nasuni filer, as NasuniMonitor.dll talks to it, bound to 127.0.0.1 only.
 
 1. The HTTPS management API under /api (self-signed certificate made at start with openssl):
-   GET /sysinfo, GET /volumes, GET /volumes/access_points[/shares|/nfsexports|/ftpdirs],
-   GET|POST /audit_destinations/amqp, DELETE /audit_destinations/amqp/<name>, GET|POST /volumes/auditing.
+   GET /sysinfo, GET /volumes, GET /volumes/access_points, POST /audit_destinations/amqp, POST /volumes/auditing.
    Answers come from the data file; what is posted is kept (and written to --state as JSON).
-   With --user/--password set, requests must carry that HTTP Basic login, else 401.
+   Requests must carry the HTTP Basic login --user/--password, else 401.
 2. Once an AMQP destination is posted: an AMQP 0-9-1 client over TLS (certificate not checked) that connects
    to 127.0.0.1:<posted port>, logs in with the posted user and password, opens channel 1 in confirm mode,
    publishes every event of the data file as JSON (exchange and routing key as posted) and waits for each ack,
    then sends a heartbeat, waits for the answer, and closes the channel and the connection.
 
-python3 filer.py --data events.json [--port 8443] [--state state.json] [--user U --password P]
+python3 filer.py --data events.json --user U --password P [--port 8443] [--state state.json]
 """
 import argparse
 import base64
@@ -176,8 +175,6 @@ def make_handler(filer):
             self.wfile.write(body)
 
         def authorized(self):
-            if filer.user is None:
-                return True
             expected = 'Basic ' + base64.b64encode(('%s:%s' % (filer.user, filer.password or '')).encode()).decode()
             if self.headers.get('Authorization') == expected:
                 return True
@@ -195,22 +192,13 @@ def make_handler(filer):
             log('GET %s' % self.path)
             if path is None or not self.authorized():
                 return path is None and self.reply(404, {'error': 'not found'})
-            access_points = filer.data.get('access_points', [])
-            kinds = {'/volumes/access_points/shares': 'AUDIT_PROTO_CIFS', '/volumes/access_points/nfsexports': 'AUDIT_PROTO_NFS',
-                     '/volumes/access_points/ftpdirs': 'AUDIT_PROTO_FTP'}
             with filer.lock:
                 if path == '/sysinfo':
                     self.reply(200, filer.data['sysinfo'])
                 elif path == '/volumes':
                     self.reply(200, filer.data['volumes'])
                 elif path == '/volumes/access_points':
-                    self.reply(200, access_points)
-                elif path in kinds:
-                    self.reply(200, [a for a in access_points if a.get('protocol') == kinds[path]])
-                elif path == '/audit_destinations/amqp':
-                    self.reply(200, list(filer.destinations.values()))
-                elif path == '/volumes/auditing':
-                    self.reply(200, list(filer.auditing.values()))
+                    self.reply(200, filer.data.get('access_points', []))
                 else:
                     self.reply(404, {'error': 'not found'})
 
@@ -237,19 +225,6 @@ def make_handler(filer):
                     return self.reply(404, {'error': 'not found'})
             self.reply(200, value)
 
-        def do_DELETE(self):
-            path = self.route()
-            log('DELETE %s' % self.path)
-            if path is None or not self.authorized():
-                return path is None and self.reply(404, {'error': 'not found'})
-            prefix = '/audit_destinations/amqp/'
-            with filer.lock:
-                if path.startswith(prefix) and filer.destinations.pop(path[len(prefix):], None) is not None:
-                    filer.save()
-                    self.reply(200, {})
-                else:
-                    self.reply(404, {'error': 'not found'})
-
     return Handler
 
 
@@ -258,8 +233,8 @@ def main():
     parser.add_argument('--data', required=True, help='JSON file: sysinfo, volumes, access_points, events')
     parser.add_argument('--port', type=int, default=8443)
     parser.add_argument('--state', help='file that receives the posted destinations and auditing configs')
-    parser.add_argument('--user')
-    parser.add_argument('--password')
+    parser.add_argument('--user', required=True)
+    parser.add_argument('--password', required=True)
     args = parser.parse_args()
 
     with open(args.data) as f:

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Configuration.Management.NativeApi;
@@ -58,6 +59,8 @@ namespace Configuration.Management.Tests
             // folder (where LocalAgent finds it too) and given time to listen and load its INI.
             var exe = Path.Combine(Path.GetDirectoryName(typeof(NativeBinding).Assembly.Location), "ConfigurationAgent.exe");
             ServiceManager("create", _serviceName, exe);
+            for (int i = 0; i < 1200 && NetworkUtils.IsTcpPortOccupied(ManagementConfig.AgentPort); i++)
+                Thread.Sleep(100);   // free first: what answers then is this agent
             ServiceManager("start", _serviceName);
             for (int i = 0; i < 600 && !NetworkUtils.IsTcpPortOccupied(ManagementConfig.AgentPort); i++)
                 Thread.Sleep(100);
@@ -70,9 +73,14 @@ namespace Configuration.Management.Tests
 
         public void Dispose()
         {
-            ServiceManager("stop", _serviceName, "10");
-            for (int i = 0; i < 100 && ServiceManager("query", _serviceName).Trim() != "Stopped"; i++)
-                Thread.Sleep(100);
+            // Every service the stand-in started for these tests ends: stopped, killed after 10 s.
+            for (var until = DateTime.UtcNow.AddSeconds(40); DateTime.UtcNow < until; Thread.Sleep(200))
+            {
+                var running = ServiceManager("list").Split('\n').Where(s => s != "" && ServiceManager("query", s).Trim() != "Stopped").ToList();
+                if (running.Count == 0)
+                    break;
+                running.ForEach(s => ServiceManager("stop", s, "10"));
+            }
             ServiceManager("delete", _serviceName);
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }

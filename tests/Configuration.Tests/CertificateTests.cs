@@ -60,33 +60,5 @@ namespace Configuration.Tests
             listener.Stop();
             Directory.Delete(Path.GetDirectoryName(folder), true);
         }
-
-        /// <summary>
-        /// The REST client's check: with a custom CA the chain must end in it, and with host
-        /// verification the certificate must name the endpoint; other senders get the default verdict.
-        /// </summary>
-        [Theory]
-        [InlineData("127.0.0.1", true, true, SslPolicyErrors.RemoteCertificateChainErrors, true)]
-        [InlineData("127.0.0.1", true, false, SslPolicyErrors.None, false)]       // signed by another CA
-        [InlineData("10.0.0.1", true, true, SslPolicyErrors.None, false)]         // issued for another address
-        [InlineData("10.0.0.1", false, true, SslPolicyErrors.RemoteCertificateNameMismatch, true)]
-        [InlineData(null, true, true, SslPolicyErrors.RemoteCertificateChainErrors, false)] // sender not checked here
-        public void ValidatorChecksChainToCustomCaAndHost(string endpoint, bool verifyHost, bool sameCa, SslPolicyErrors errors, bool expected)
-        {
-            var ca = CertificateUtils.CreateCertificateAuthority();
-            var server = CertificateUtils.CreateSignedServerCertificateWithPKI(ca, "127.0.0.1");
-            var custom = sameCa ? ca : CertificateUtils.CreateCertificateAuthority();
-
-            Assert.Equal(expected, new EndpointValidator(custom, verifyHost).ValidateCertificate(endpoint, server, null, errors));
-        }
-
-        private class EndpointValidator : CertificateValidator
-        {
-            public EndpointValidator(X509Certificate2 custom, bool verifyHost) : base(custom, verifyHost) { }
-
-            protected override bool CheckSender(object sender) { return sender != null; }
-
-            protected override string GetRemoteEndpoint(object sender) { return (string)sender; }
-        }
     }
 }

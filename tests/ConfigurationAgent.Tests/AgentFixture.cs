@@ -35,6 +35,7 @@ namespace ConfigurationAgent.Tests
         public readonly string ServiceManager;
         public readonly string ArchiveDeviceLogs;
         public readonly string ArchiveDeviceArchive;
+        public readonly DateTime Today = DateTime.Now.Date;   // taken once: a run may cross midnight
         internal readonly App App;
 
         public AgentFixture()
@@ -95,6 +96,8 @@ namespace ConfigurationAgent.Tests
                 "DAYS_TO_RETAIN_LOG=10",
                 ""), Encoding.ASCII);
 
+            // Free first: what answers then is this agent.
+            WaitUntil(() => !PortOpen(MonitorService.Model.Utils.ManagementConfig.AgentPort), 120);
             App = new App(IniPath);
             App.Start();
         }
@@ -118,9 +121,9 @@ namespace ConfigurationAgent.Tests
             }.FormatTsvLine(null);
         }
 
-        private static string DaysAgo(int days)
+        public string DaysAgo(int days)
         {
-            return DateTime.Now.Date.AddDays(-days).ToString("yyyyMMdd");
+            return Today.AddDays(-days).ToString("yyyyMMdd");
         }
 
         /// <summary>
@@ -232,6 +235,19 @@ namespace ConfigurationAgent.Tests
             return answering;
         }
 
+        public static bool PortOpen(int port)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port))
+                    return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
         public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -255,12 +271,14 @@ namespace ConfigurationAgent.Tests
         public void Dispose()
         {
             App.Dispose();
-            var services = RunServiceManager("list").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var service in services)
-                RunServiceManager("stop", service, "5");
-            var until = DateTime.UtcNow.AddSeconds(10);
-            while (services.Any(s => RunServiceManager("query", s).Trim() != "Stopped") && DateTime.UtcNow < until)
-                Thread.Sleep(200);
+            // Every service the stand-in started for these tests ends: stopped, killed after 5 s.
+            for (var until = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < until; Thread.Sleep(200))
+            {
+                var running = RunServiceManager("list").Split('\n').Where(s => s != "" && RunServiceManager("query", s).Trim() != "Stopped").ToList();
+                if (running.Count == 0)
+                    break;
+                running.ForEach(s => RunServiceManager("stop", s, "5"));
+            }
             try
             {
                 Directory.Delete(Root, true);
@@ -276,7 +294,6 @@ namespace ConfigurationAgent.Tests
     {
         public readonly System.Collections.Generic.List<string> Lines = new System.Collections.Generic.List<string>();
         public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
-        public readonly ManualResetEventSlim FirstProgress = new ManualResetEventSlim();
         public SearchProgress Final;
 
         public void SearchProgress(SearchProgress progress)
@@ -286,7 +303,6 @@ namespace ConfigurationAgent.Tests
                 if (progress.FoundLines != null)
                     Lines.AddRange(progress.FoundLines);
             }
-            FirstProgress.Set();
             if (progress.State != OperationState.InProgress)
             {
                 Final = progress;

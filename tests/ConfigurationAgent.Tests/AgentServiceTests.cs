@@ -37,8 +37,10 @@ namespace ConfigurationAgent.Tests
                 var status = agent.GetStatus();
                 Assert.Equal(Environment.MachineName, status.HostName);
                 Assert.Equal(ini.Hash, status.IniFileHash);
-                Assert.NotNull(status.AgentVersion);
-                Assert.NotNull(status.Warnings);
+                // No product version in the registry: the model assembly's.
+                Assert.Equal(typeof(ActivityEvent).Assembly.GetName().Version, status.AgentVersion);
+                // Enough free space, a reachable archive, Unity devices only.
+                Assert.Empty(status.Warnings);
 
                 // LogStatistics counts the three TSV files of UNITY1.
                 AgentFixture.WaitUntil(() => agent.GetStatus().Counters.Any(c => c.DeviceName == "UNITY1" && c.FilesCount == 3));
@@ -132,10 +134,10 @@ namespace ConfigurationAgent.Tests
         [Fact]
         public void Archiving_copies_bulk_zips_to_the_archive_and_drops_expired_ones()
         {
-            var pending = Path.Combine(_fixture.ArchiveDeviceLogs, "unity" + DateTime.Now.Date.AddDays(-1).ToString("yyyyMMdd") + ".tsv.zip");
+            var pending = Path.Combine(_fixture.ArchiveDeviceLogs, "unity" + _fixture.DaysAgo(1) + ".tsv.zip");
             var archived = Path.Combine(_fixture.ArchiveDeviceArchive, Path.GetFileName(pending));
-            var expired = Path.Combine(_fixture.ArchiveDeviceArchive, "unity" + DateTime.Now.Date.AddDays(-30).ToString("yyyyMMdd") + ".tsv.zip");
-            var kept = Path.Combine(_fixture.ArchiveDeviceArchive, "unity" + DateTime.Now.Date.AddDays(-3).ToString("yyyyMMdd") + ".tsv.zip");
+            var expired = Path.Combine(_fixture.ArchiveDeviceArchive, "unity" + _fixture.DaysAgo(30) + ".tsv.zip");
+            var kept = Path.Combine(_fixture.ArchiveDeviceArchive, "unity" + _fixture.DaysAgo(3) + ".tsv.zip");
 
             AgentFixture.WaitUntil(() => File.Exists(archived) && !File.Exists(pending) && !File.Exists(expired));
             Assert.True(File.Exists(kept));

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net.Sockets;
 using System.Threading;
 using MonitorService.Model;
 using Xunit;
@@ -24,24 +23,11 @@ namespace ConfigurationAgent.Tests
             _fixture = fixture;
         }
 
-        private static bool PortOpen(int port)
-        {
-            try
-            {
-                using (new TcpClient("127.0.0.1", port))
-                    return true;
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
-        }
-
         [Fact]
         public void Nasuni_test_connects_to_the_filer_and_reports_a_refused_login()
         {
             // The plug-in calls the filer API on port 8443 of the given host (taken one at a time).
-            AgentFixture.WaitUntil(() => !PortOpen(8443), 120);
+            AgentFixture.WaitUntil(() => !AgentFixture.PortOpen(8443), 120);
             var filer = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --data \"{1}\" --port 8443 --user key --password secret",
                 AgentFixture.FindRepoFile("stubs/NasuniFiler/filer.py"), AgentFixture.FindRepoFile("stubs/NasuniFiler/events.json")))
             {
@@ -51,7 +37,8 @@ namespace ConfigurationAgent.Tests
             var agent = _fixture.Connect();
             try
             {
-                AgentFixture.WaitUntil(() => PortOpen(8443));
+                // Printed once it listens (it ends if the port is taken).
+                Assert.StartsWith("Filer stand-in on", filer.StandardOutput.ReadLine());
 
                 var input = new TestNasuniInput
                 {

@@ -67,7 +67,7 @@ namespace ConfigurationAgent.Tests
                     Operations = FileOperation.All,
                     IOTypeSet = AllIOTypes
                 });
-                Assert.True(callback.FirstProgress.Wait(TimeSpan.FromSeconds(60)));
+                // Cancelled at once: the scan of the big log takes far longer than this call.
                 agent.CancelSearch(new SearchCancelRequest { SearchId = id, Reason = "Cancelled by the test." });
 
                 Assert.True(callback.Done.Wait(TimeSpan.FromSeconds(60)));

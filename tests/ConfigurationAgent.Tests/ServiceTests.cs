@@ -44,10 +44,12 @@ namespace ConfigurationAgent.Tests
                 agent.SetServiceAccount(name, @"NT AUTHORITY\LocalService", "");
                 Assert.Equal(@"NT AUTHORITY\LocalService", Info(agent, name).Account);
 
-                // Stopped by hand, the monitor of an enabled device is started again by the checker.
+                // Stopped by hand, the monitor is started again by the checker: a new pid in mono-service's lock file.
+                var lockFile = Path.Combine(_fixture.Root, "services", name, "lock");
+                Func<string> pid = () => File.Exists(lockFile) ? File.ReadAllText(lockFile) : "";
+                var first = pid();
                 agent.StopService(name, false);
-                Assert.NotEqual(ServiceStatus.Running, Info(agent, name).Status);
-                AgentFixture.WaitUntil(() => Info(agent, name).Status == ServiceStatus.Running, 60);
+                AgentFixture.WaitUntil(() => Info(agent, name).Status == ServiceStatus.Running && pid() != first, 60);
 
                 // The console disables a device by renaming its section: the service is stopped and removed.
                 agent.RenameSection("NASUNI1", "DISABLED_NASUNI1");

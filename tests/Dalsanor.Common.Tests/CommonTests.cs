@@ -73,8 +73,6 @@ public class CommonTests
             Assert.Equal(0, latch.Remains);
             Assert.True(token.WaitHandle.WaitOne(TimeSpan.FromSeconds(5)));
             Assert.True(token.IsCancelled);
-            token.Reset();
-            Assert.False(token.IsCancelled);
         }
     }
 

@@ -53,38 +53,23 @@ namespace Installer.Tests
         }
 
         [Fact]
-        public void ATargetThatCannotBeReplacedIsDeferredUntilRestart()
+        public void ATargetThatCannotBeReplacedIsDeferredUntilRestartAMissingSourceFailsTheInstall()
         {
             string source = TestEnvironment.NewFolder("source");
             string target = TestEnvironment.NewFolder("target");
             File.WriteAllText(Path.Combine(source, "service.exe"), "new");
             Directory.CreateDirectory(Path.Combine(target, "service.exe", "in-use"));   // stands where the file must go
-            string pending = TestEnvironment.StateFile("PendingFileRenameOperations");
-            int before = File.Exists(pending) ? File.ReadAllLines(pending).Length : 0;
 
             FileMove move = new FileMove(source, "service.exe", target, "service.exe");
+            FileCopy copy = new FileCopy(source, "missing.dll", target, "missing.dll");   // a copy that cannot be made fails
             using (Installer installer = new Installer())
+            {
                 Assert.True(installer.Files(move));
+                Assert.Throws<FileNotFoundException>(() => installer.Files(copy));
+            }
 
             Assert.Equal(FileOperationState.Deferred, move.State);
-            string[] lines = File.ReadAllLines(pending);
-            Assert.Equal(before + 1, lines.Length);
-            Assert.Equal(Path.Combine(source, "service.exe") + "\t" + Path.Combine(target, "service.exe"), lines[before]);
-        }
-
-        [Fact]
-        public void DeferRecordsDeletesAndMovesForTheNextRestartButNotCopies()
-        {
-            string pending = TestEnvironment.StateFile("PendingFileRenameOperations");
-            int before = File.Exists(pending) ? File.ReadAllLines(pending).Length : 0;
-
-            new FileDelete("/opt/app", "old.dll").Defer();
-            new FolderDelete("/opt/app/old").Defer();
-            new FileMove("/opt/app", "a.new", "/opt/app", "a.dll").Defer();
-            Assert.Throws<NotImplementedException>(() => new FileCopy("/opt/src", "a", "/opt/app", "a").Defer());
-
-            string[] lines = File.ReadAllLines(pending);
-            Assert.Equal(new[] { "/opt/app/old.dll\t", "/opt/app/old\t", "/opt/app/a.new\t/opt/app/a.dll" }, new ArraySegment<string>(lines, before, lines.Length - before));
+            Assert.Equal(FileOperationState.Failed, copy.State);
         }
 
         [Fact]

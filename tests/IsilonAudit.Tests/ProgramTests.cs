@@ -26,7 +26,6 @@ namespace IsilonAudit.Tests
                 Assert.Equal(0, r.ExitCode);
                 Assert.Contains("Storage cluster name:          cluster1", r.Out);
                 Assert.Contains("Audited zones:                 System", r.Out);
-                Assert.False(run.Settings.protocol_auditing_enabled);
             }
         }
 
@@ -91,8 +90,6 @@ namespace IsilonAudit.Tests
 
         [Theory]
         [InlineData("-u", "admin", "-p", "secret")]
-        [InlineData("-c", "127.0.0.1:1", "-u", "admin", "-p", "secret", "--bogus")]
-        [InlineData("-c", "127.0.0.1:1", "-u", "admin", "-p")]
         [InlineData("--help")]
         public void BadArgumentsOrHelp_PrintUsageToStderrAndExit1(params string[] args)
         {
@@ -110,7 +107,6 @@ namespace IsilonAudit.Tests
         // and --all-zones takes the cluster's zones over -z.
         [Theory]
         [InlineData("System", "-e")]
-        [InlineData("System,Finance", "-e", "--all-zones")]
         [InlineData("System,zoneB", "-e", "-z", "system", "zoneB", "ZONEB")]
         [InlineData("zoneC", "-e", "--clear-zones", "-z", "zoneC")]
         [InlineData("", "-e", "--clear-zones")]

@@ -7,8 +7,8 @@ using System.Threading;
 namespace NasuniMonitor.Tests
 {
     /// <summary>
-    /// Starts stubs/NasuniFiler/filer.py on 127.0.0.1 (the plug-in calls the filer API on port 8443)
-    /// with the test data, and stops it on Dispose.
+    /// Starts stubs/NasuniFiler/filer.py on 127.0.0.1 (the plug-in calls the filer API on port 8443) with the test data
+    /// and the login of stubs/NasuniFiler/example.ini, once the port is free, and stops it on Dispose.
     /// </summary>
     sealed class FilerStandIn : IDisposable
     {
@@ -16,14 +16,13 @@ namespace NasuniMonitor.Tests
 
         public string StateFile { get; }
 
-        public FilerStandIn(string user = null, string password = null, int port = 8443)
+        public FilerStandIn(int port = 8443)
         {
+            WaitUntilPortIsFree(port);
             StateFile = Path.Combine(Path.GetTempPath(), "filer-state-" + Guid.NewGuid().ToString("N") + ".json");
-            var args = string.Format("\"{0}\" --data \"{1}\" --port {2} --state \"{3}\"",
+            var args = string.Format("\"{0}\" --data \"{1}\" --port {2} --state \"{3}\" --user key --password secret",
                 Path.Combine(RepoRoot, "stubs", "NasuniFiler", "filer.py"),
                 Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "filer-data.json"), port, StateFile);
-            if (user != null)
-                args += string.Format(" --user {0} --password {1}", user, password);
             _process = Process.Start(new ProcessStartInfo("python3", args) { UseShellExecute = false, RedirectStandardOutput = true });
             _process.OutputDataReceived += (s, e) =>
             {
@@ -34,19 +33,24 @@ namespace NasuniMonitor.Tests
                 }
             };
             _process.BeginOutputReadLine();
-            for (var i = 0; i < 100; i++)
+            // Printed once it listens (it ends if the port is taken).
+            if (!WaitForLine("Filer stand-in on https://127.0.0.1:" + port + "/api"))
+                throw new InvalidOperationException("The filer stand-in did not start");
+        }
+
+        public static void WaitUntilPortIsFree(int port)
+        {
+            try
             {
-                try
-                {
+                for (var i = 0; i < 1200; i++)
                     using (new TcpClient("127.0.0.1", port))
-                        return;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
+                        Thread.Sleep(100);
             }
-            throw new InvalidOperationException("The filer stand-in did not start");
+            catch (SocketException)
+            {
+                return;
+            }
+            throw new InvalidOperationException("Port " + port + " stays taken");
         }
 
         readonly System.Collections.Generic.List<string> _output = new System.Collections.Generic.List<string>();

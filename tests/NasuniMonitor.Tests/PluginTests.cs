@@ -46,7 +46,7 @@ namespace NasuniMonitor.Tests
             host.Outputs.Add(output);
             _hosts = new List<IMonitoredHost> { host };
 
-            using (var filer = new FilerStandIn("key", "secret"))
+            using (var filer = new FilerStandIn())
             try
             {
                 var monitor = MonitorService.App.GetActivityMonitor("NasuniMonitor.dll");

@@ -1,3 +1,4 @@
+using System.Net.Sockets;
 using MonitorService.Model;
 using Xunit;
 
@@ -6,58 +7,26 @@ using Xunit;
 namespace NasuniMonitor.Tests
 {
     /// <summary>
-    /// The agent's "test connection" job: NasuniMonitor.Test.Run reads sysinfo and volumes from the filer.
+    /// The agent's "test connection" job (its ConnectionTestTests run it against the filer stand-in): with no filer,
+    /// NasuniMonitor.Test.Run reports the connection error.
     /// </summary>
     public class TestRunTests
     {
-        static TestNasuniResult Run(string password)
-        {
-            var input = new TestNasuniInput
-            {
-                Host = "127.0.0.1",
-                ApiKeyName = "key",
-                ApiKeyValue = password,
-                HostApiProtocol = NasuniApiProtocol.HttpsIgnoreCertificateErrors
-            };
-            return (TestNasuniResult)new Test().Run(input);
-        }
-
-        [Fact]
-        public void Run_ReadsSysinfoAndVolumes()
-        {
-            using (new FilerStandIn("key", "secret"))
-            {
-                var result = Run("secret");
-
-                Assert.True(result.Successful, result.Message);
-                Assert.Equal("filer1", result.Hostname);
-                Assert.Equal("9.0", result.Version);
-                Assert.Equal(new[] { "127.0.0.1" }, result.IpList);
-                Assert.Equal(new[] { "vol-guid-1:vol1", "vol-guid-2:vol2" },
-                    result.Volumes.ConvertAll(v => v.Guid + ":" + v.Name));
-                Assert.Contains("Connected successfully to filer1", result.Message);
-            }
-        }
-
-        [Fact]
-        public void Run_FailsOnRefusedLogin()
-        {
-            using (new FilerStandIn("key", "secret"))
-            {
-                var result = Run("wrong");
-
-                Assert.False(result.Successful);
-                Assert.Contains("unauthorized", result.Message);
-            }
-        }
-
         [Fact]
         public void Run_FailsWithoutFiler()
         {
-            var result = Run("secret");
+            FilerStandIn.WaitUntilPortIsFree(8443);
+            var result = (TestNasuniResult)new Test().Run(new TestNasuniInput
+            {
+                Host = "127.0.0.1",
+                ApiKeyName = "key",
+                ApiKeyValue = "secret",
+                HostApiProtocol = NasuniApiProtocol.HttpsIgnoreCertificateErrors
+            });
 
             Assert.False(result.Successful);
-            Assert.False(string.IsNullOrEmpty(result.Message));
+            Assert.StartsWith("Error calling SysinfoGet: ", result.Message);
+            Assert.Contains("refused", result.Message.ToLowerInvariant());
         }
     }
 }

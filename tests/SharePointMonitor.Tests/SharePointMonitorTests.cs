@@ -315,19 +315,17 @@ namespace SharePointMonitor.Tests
             Assert.Throws<ArgumentNullException>(() => MonitorService.Program.GetConfig(new[] { "--test=1" }));
         }
 
-        /// <summary>MonitorService45.exe --test=1 prints one line: the XML of TestSharePointResult.</summary>
-        [Theory]
-        [InlineData(true, "secret", true, "")]
-        [InlineData(true, "", false, "Logon of 'DOM\\spadmin' failed.")]
-        [InlineData(false, "secret", false, "SharePoint Server-side Object Model library not found.")]
-        public void TestModeTellsWhetherTheFarmCanBeReached(bool installed, string password, bool successful, string message)
+        /// <summary>
+        /// MonitorService45.exe --test=1 prints one line: the XML of TestSharePointResult; where no SharePoint is
+        /// installed it says so (the agent's ConnectionTestTests run it against the stand-in farm).
+        /// </summary>
+        [Fact]
+        public void TestModeTellsThatNoFarmIsInstalled()
         {
             var dir = StandIn.NewFolder();
             var registry = Path.Combine(dir, "registry");
-            if (installed)
-                StandIn.Install(registry, Path.Combine(dir, "sharepoint"));
-            var start = new ProcessStartInfo("mono", string.Format("\"{0}\" --test=1 --assembly=SharePointMonitor45.dll \"--UserName=DOM\\spadmin\" \"--Password={1}\" --URLs=http://sp.local",
-                Path.Combine(StandIn.Bin, "MonitorService45.exe"), password))
+            var start = new ProcessStartInfo("mono", string.Format("\"{0}\" --test=1 --assembly=SharePointMonitor45.dll \"--UserName=DOM\\spadmin\" --Password=secret --URLs=http://sp.local",
+                Path.Combine(StandIn.Bin, "MonitorService45.exe")))
             {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = dir
             };
@@ -341,8 +339,8 @@ namespace SharePointMonitor.Tests
                     var output = process.StandardOutput.ReadToEnd().Trim();
                     Assert.True(process.WaitForExit(60000));
                     var result = TestSharePointResult.DeserializeFromString(output);
-                    Assert.Equal(successful, result.Successful);
-                    Assert.StartsWith(message, result.Message ?? "");
+                    Assert.False(result.Successful);
+                    Assert.StartsWith("SharePoint Server-side Object Model library not found.", result.Message ?? "");
                 }
             }
             finally

@@ -77,6 +77,6 @@ namespace CommandLine
 
         public string LongName { get; private set; }
 
-        public string HelpText { get; set; }
+        public string HelpText { get; private set; }
     }
 }

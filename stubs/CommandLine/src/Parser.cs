@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -26,11 +25,9 @@ namespace CommandLine
             get { return DefaultParser; }
         }
 
-        /// <summary>Where usage is written on --help or a parse error; Console.Error when null.</summary>
-        public TextWriter HelpWriter { get; set; }
-
         /// <summary>
-        /// Fills <paramref name="options"/>; on --help or an error writes the [HelpOption] method's text and returns false.
+        /// Fills <paramref name="options"/>; on --help or an error writes the [HelpOption] method's text to standard error
+        /// and returns false.
         /// </summary>
         public bool ParseArguments(string[] args, object options)
         {
@@ -121,7 +118,7 @@ namespace CommandLine
 
             if (helpMethod != null)
             {
-                (HelpWriter ?? Console.Error).Write(helpMethod.Invoke(options, null));
+                Console.Error.Write(helpMethod.Invoke(options, null));
             }
             return false;
         }
