@@ -1,4 +1,3 @@
-using System.Net.Sockets;
 using MonitorService.Model;
 using Xunit;
 
