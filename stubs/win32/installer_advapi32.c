@@ -3,9 +3,11 @@
  * right), and LogonUserW of ServiceCredentialChecker. Services are this machine's service database: one file per
  * service in win32/services/<name> with "key=value" lines (type, start, error, binary, group, account, display,
  * description, delayed, dependencies joined with ';'); nothing is started. Account rights granted are appended to
- * win32/rights. LogonUserW checks the password of the accounts of installer_netapi32.c. Strings are UTF-16; errors go
+ * win32/rights. LogonUserW checks the password of the accounts of installer_netapi32.c and gives as the token the uid
+ * of the Unix account of that name (nobody's for an account only the stand-in knows). Strings are UTF-16; errors go
  * to errno (Mono's GetLastWin32Error). */
 #include <errno.h>
+#include <pwd.h>
 #include <unistd.h>
 #include "installer_common.h"
 
@@ -14,7 +16,6 @@ enum { ERROR_ACCESS_DENIED = 5, ERROR_INVALID_HANDLE = 6, ERROR_INSUFFICIENT_BUF
 enum { SERVICE_CONFIG_DESCRIPTION = 1, SERVICE_CONFIG_FAILURE_ACTIONS = 2, SERVICE_CONFIG_DELAYED_AUTO_START_INFO = 3 };
 #define SERVICE_NO_CHANGE 0xffffffffu
 #define INSTALLER_SC_TAG 0x4D435353u
-#define INSTALLER_TOKEN_TAG 0x4E4B4F54u
 
 typedef struct { uint32_t tag; char name[256]; } installer_sc_handle;
 
@@ -316,9 +317,7 @@ int LogonUserW(const uint16_t *user, const uint16_t *domain, const uint16_t *pas
     installer_from_utf16(user, name, sizeof(name));
     installer_from_utf16(password, secret, sizeof(secret));
     if (!installer_check_password(name, secret)) { errno = ERROR_LOGON_FAILURE; return 0; }
-    uint32_t *t = malloc(sizeof(uint32_t) * 2);
-    if (!t) { errno = 8; return 0; }
-    t[0] = INSTALLER_TOKEN_TAG;
-    *token = t;
+    struct passwd *pw = getpwnam(name);
+    *token = (void *)(intptr_t)(pw ? pw->pw_uid : 65534); /* Mono's WindowsIdentity reads the token as a uid */
     return 1;
 }

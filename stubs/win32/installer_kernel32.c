@@ -48,17 +48,9 @@ int MoveFileExW(const uint16_t *existing, const uint16_t *newName, uint32_t flag
     return 1;
 }
 
-/* Handles the installer's stand-ins give out (logon tokens) start with this tag. */
-#define INSTALLER_TOKEN_TAG 0x4E4B4F54u
-
+/* The handles the stand-ins give out (logon tokens, which are Unix uids) hold nothing to free. */
 int CloseHandle(void *handle)
 {
-    if (handle && *(uint32_t *)handle == INSTALLER_TOKEN_TAG)
-    {
-        *(uint32_t *)handle = 0;
-        free(handle);
-        return 1;
-    }
-    errno = 6; /* ERROR_INVALID_HANDLE */
-    return 0;
+    (void)handle;
+    return 1;
 }

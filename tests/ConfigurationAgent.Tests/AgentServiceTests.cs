@@ -132,6 +132,25 @@ namespace ConfigurationAgent.Tests
         }
 
         [Fact]
+        public void A_local_admin_is_told_by_the_password_of_the_account()
+        {
+            // root's password among the stand-in's accounts (win32/users under MONO_REGISTRY_PATH).
+            var users = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"), "win32")).FullName;
+            File.AppendAllText(Path.Combine(users, "users"), "root\tRoot-Pw1\t2\t513\tthe test's administrator\t\t\n");
+            var agent = _fixture.Connect();
+            try
+            {
+                var admin = agent.IsUserLocalAdmin(Environment.UserDomainName + @"\root", "Root-Pw1");
+                Assert.True(admin.Successful, admin.Error);
+                Assert.False(agent.IsUserLocalAdmin(Environment.UserDomainName + @"\root", "wrong").Successful);
+            }
+            finally
+            {
+                AgentFixture.Close(agent);
+            }
+        }
+
+        [Fact]
         public void Archiving_copies_bulk_zips_to_the_archive_and_drops_expired_ones()
         {
             var pending = Path.Combine(_fixture.ArchiveDeviceLogs, "unity" + _fixture.DaysAgo(1) + ".tsv.zip");
