@@ -136,8 +136,8 @@ namespace Configuration.Amqp
     }
 
     /// <summary>
-    /// This type has no Serialize override, so only the base class output is written for it and the
-    /// elements are never emitted.
+    /// Serialize writes the tag, a 32-bit element count and then each tagged element, matching
+    /// what Parse reads.
     /// </summary>
     public class ArrayFieldValue : FieldValue
     {
@@ -150,6 +150,17 @@ namespace Configuration.Amqp
         }
 
         public System.Collections.Generic.List<FieldValue> Value { get; set; } = new System.Collections.Generic.List<FieldValue>();
+
+        public override void Serialize(System.IO.Stream stream)
+        {
+            base.Serialize(stream);
+
+            StreamHelper.WriteUInt32(stream, (UInt32)Value.Count);
+            foreach (var item in Value)
+            {
+                item.Serialize(stream);
+            }
+        }
 
         /// <summary>
         /// Reads a 32-bit element count, then that many tagged values, each dispatched through
