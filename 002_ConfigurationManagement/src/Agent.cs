@@ -523,6 +523,7 @@ namespace Configuration.Management
 			// An empty list completes with no error and without contacting the agent.
 			if (devicesList.Count == 0)
 			{
+				IncrementAsyncOperations();
 				_syncContext.Call(() => completion(null, userState));
 				return;
 			}
