@@ -151,6 +151,10 @@ namespace Configuration.Management.Tests
                 // Bucket titles are filtered by the field's LIKE text.
                 buckets.Filter.SetLike("Timestamp", hours[2].Title);
                 Assert.Equal(new[] { hours[2].From }, All(buckets).Select(b => b.From));
+                // A later page of filtered buckets starts after the filtered buckets before it.
+                buckets.Filter.SetLike("Timestamp", "1");
+                int count;
+                Assert.Equal(hours.Where(h => h.Title.Contains("1")).Skip(1).Select(h => h.From), buckets.FetchRange(1, 10, out count).Select(b => b.From));
                 buckets.Filter.SetLike("Timestamp", null);
 
                 // A paged collection keeps the full count after loading a page.

@@ -284,7 +284,9 @@ namespace Configuration.Management.Database.Data
                 return new List<DateTimeRange>();
             }
 
-            List<DateTimeRange> list = GenerateValues(startIndex, pageSize);
+            string like = Filter.GetLike(FieldName);
+            List<DateTimeRange> list = like.IsNullOrEmpty() ? GenerateValues(startIndex, pageSize) : GenerateValues(0, startIndex + pageSize);
+            if (!like.IsNullOrEmpty()) list.RemoveRange(0, Math.Min(startIndex, list.Count));
             overallCount = FetchCount(false);
 
             return list;
