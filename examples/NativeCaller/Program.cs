@@ -17,8 +17,8 @@ namespace NativeCaller
     /// Does what a native caller of NativeBinding does (COM is not available here, so the class is
     /// created directly and pointers cross as integers): lists the monitored hosts with their
     /// configuration, disables one, frees the set; then runs one search into a SearchResults database.
-    /// Usage: NativeCaller.exe HOST_TO_DISABLE PATH_REGEX RESULTS_FILE (an absolute path; the
-    /// database is stored beside it as .fmSearchResult)
+    /// Usage: NativeCaller.exe HOST_TO_DISABLE PATH_REGEX RESULTS_FILE (a project path; the
+    /// database is stored under its name as .fmSearchResult in the search results folder)
     /// </summary>
     static class Program
     {

@@ -26,7 +26,7 @@ trap '"$SERVICE_MANAGER" stop "$service" >/dev/null 2>&1 || true' EXIT
 for i in $(seq 100); do (exec 3<>/dev/tcp/127.0.0.1/16025) 2>/dev/null && break; sleep 0.2; done
 sleep 2
 
-cd "$run"   # Agents.ini (NativeCaller.exe.config: AgentsIniFilePath=./Agents.ini) goes here
+cd "$run"   # Agents.ini (NativeCaller.exe.config: AgentsIniFilePath=./Agents.ini) and the unexpanded search results folder go here
 mono "$bin/NativeCaller.exe" unity1.example '\\docs\\' "$run/search.proj"
 echo "--- the agent's INI after the change:"
 iconv -f UTF-16 -t UTF-8 "$run/MonitoredHosts.ini" | grep -A3 '^\['

@@ -152,7 +152,7 @@ namespace Configuration.Management.Tests
                 Assert.Equal(new[] { "bob", "alice" }, rows.Select(r => r.User));
                 Assert.Equal(new[] { "Update", "Read" }, rows.Select(r => r.Operation));
                 Assert.Equal(new DateTime(2024, 12, 10, 10, 20, 0), rows[0].Timestamp);
-                Assert.Equal(Path.Combine(_agent.Root, "search.fmSearchResult"), db.FilePath);
+                Assert.Equal(Environment.ExpandEnvironmentVariables(@"%ALLUSERSPROFILE%\IBM\Selnetec\ActivityMonitor\Search\search.fmSearchResult"), db.FilePath);
                 provider.Dispose();
             }
             SearchResultsManager.DeleteSearchResult(project);

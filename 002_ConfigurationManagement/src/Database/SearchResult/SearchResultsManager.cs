@@ -72,12 +72,14 @@ namespace Configuration.Management.Database.SearchResult
         private static string GetSearchResultFilePathFromProjectPath(string projectFilePath)
         {
             Arg.IsNotNullOrEmpty(projectFilePath, nameof(projectFilePath));
-            // Combining an absolute project path makes Path.Combine return it as is, so the result
-            // file then sits beside the project, e.g. "C:\p\a.proj" becomes
-            // "C:\p\a.fmSearchResult".
+            // Combining an absolute project path would make Path.Combine return it as is, so only
+            // its file name is used; "C:\p\a.proj" becomes "a.fmSearchResult" in the folder.
+            var resultPath = System.IO.Path.ChangeExtension(projectFilePath, ".fmSearchResult");
+            if (System.IO.Path.IsPathRooted(resultPath))
+                resultPath = System.IO.Path.GetFileName(resultPath);
             return Environment.ExpandEnvironmentVariables(System.IO.Path.Combine(
                 Branding.Strings.DefaultSearchResultsFolder,
-                System.IO.Path.ChangeExtension(projectFilePath, ".fmSearchResult")));
+                resultPath));
         }
     }
 }
