@@ -122,7 +122,7 @@ namespace Configuration.Management.Database.Utils
         {
             // More than one user means calls may come from several threads, so a real lock is
             // installed.
-            if (Interlocked.Increment(ref _refCount) > 1)
+            if (Interlocked.Increment(ref _refCount) > 1 && !(_lock is MultiThreadStrategy))
                 _lock = new MultiThreadStrategy();
         }
 
