@@ -26,7 +26,9 @@ namespace Configuration.Management.NativeApi {
                 return;
             for (uint i = 0; i < set.count; ++i) {
                 var itemPtr = Marshal.ReadIntPtr(new IntPtr(set.hosts.ToInt64() + (i * IntPtr.Size)));
-                // Each slot is read as a host and its config freed before the host block itself.
+                if (itemPtr == IntPtr.Zero)
+                    continue;
+                // Each filled slot is read as a host and its config freed before the host block itself.
                 var host = (ActivityMonitorHost)Marshal.PtrToStructure(itemPtr, typeof(ActivityMonitorHost));
                 ActivityMonitorHost.Clear(ref host);
                 Marshal.DestroyStructure(itemPtr, typeof(ActivityMonitorHost));
