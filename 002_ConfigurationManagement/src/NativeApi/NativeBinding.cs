@@ -322,7 +322,17 @@ namespace Configuration.Management.NativeApi
 
 
                                 Log( "Invoke device {0} update", di.Device.Name );
-                                a.UpdateDeviceAsync( d, ( e1, o1 ) => evt.Set() );
+                                a.UpdateDeviceAsync( d, ( e1, o1 ) =>
+                                {
+                                    try
+                                    {
+                                        evt.Set();
+                                    }
+                                    catch ( ObjectDisposedException )
+                                    {
+                                        // The wait already timed out and released the event.
+                                    }
+                                } );
                             } );
 
                         Log( "Wait till device updated {0} update", di.Device.Name );
