@@ -101,8 +101,9 @@ namespace Configuration.Management
                 }
                 catch (Exception ex)
                 {
-                    // A failed close is only logged; Dispose still runs after it.
+                    // A failed close is logged and the client aborted; Dispose still runs after it.
                     Log.Error("Failed to close search. {0}", ex.Message);
+                    client.Abort();
                 }
                 ((IDisposable)client).Dispose();
             }
