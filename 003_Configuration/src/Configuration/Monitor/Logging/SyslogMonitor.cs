@@ -81,6 +81,19 @@ namespace Configuration.Monitor.Logging
             // The flag is only checked at the top of the loop.
             _terminate = true;
 
+            // Wake a pending WaitForConnection with a short-lived client, so that the loop sees
+            // the flag; each reading thread ends with its own client.
+            try
+            {
+                using (var client = new NamedPipeClientStream(".", LoggingPipeName, PipeDirection.Out))
+                {
+                    client.Connect(0);
+                }
+            }
+            catch
+            {
+            }
+
             if (_thread != null)
             {
                 _thread.Interrupt();
