@@ -204,6 +204,7 @@ namespace Configuration.Monitor.Status
             }
             catch (AbandonedMutexException)
             {
+                _mutex.ReleaseMutex();
             }
 
             data = default(ConfigurationStatusData);
@@ -225,8 +226,6 @@ namespace Configuration.Monitor.Status
                     {
                         _viewAccessor.Write(0, ref data);
 
-                        _viewAccessor.Write(0, (int)0);
-
                         return true;
                     }
                     finally
@@ -237,6 +236,7 @@ namespace Configuration.Monitor.Status
             }
             catch (AbandonedMutexException)
             {
+                _mutex.ReleaseMutex();
             }
 
             return false;
