@@ -329,6 +329,8 @@ namespace ConfigurationAgent.Management
 
         public IsInGroupResult IsUserLocalAdmin(string user, string password)
         {
+            CheckAccess();
+
             try
             {
                 bool result = false;
@@ -521,6 +523,8 @@ namespace ConfigurationAgent.Management
 
         public TestSharePointResult TestSharePoint(string urls, string userName, string password)
         {
+            CheckAccess();
+
             Log.Trace("TestSharePoint: URLs={0}, UserName={1}", urls, userName);
 
             TestSharePointResult rv = new TestSharePointResult() { Successful = false, Version = "", Message = "" };
@@ -625,6 +629,8 @@ namespace ConfigurationAgent.Management
 
         public TestNasuniResult TestNasuni(TestNasuniInput input)
         {
+            CheckAccess();
+
             Log.Trace("TestNasuni: URLs={0}, UserName={1}, Protocol={2}", input.Host, input.ApiKeyName, input.HostApiProtocol);
 
             NasuniApiProtocol[] protocols =
