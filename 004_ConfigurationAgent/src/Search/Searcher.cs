@@ -276,8 +276,8 @@ namespace ConfigurationAgent.Search
 
 			Log.Debug("Ignoring events before {0}", bookmarkEvent);
 			var seenTheEvent = false;
-			// Returns false up to and including the bookmark event. That is either the same event
-			// at the saved offset or the first event with a later timestamp. Every event after it
+			// Returns false up to and including the bookmark event, which is the same event at the
+			// saved offset. The first event with a later timestamp, and every event after it,
 			// returns true.
 			return (evnt, position) =>
 			{
@@ -290,6 +290,7 @@ namespace ConfigurationAgent.Search
 				{
 					Log.Debug("Found bookmark event");
 					seenTheEvent = true;
+					return bookmarkEvent.TimestampUtc < evnt.TimestampUtc;
 				}
 				return false;
 			};
@@ -403,7 +404,12 @@ namespace ConfigurationAgent.Search
 
 					try
 					{
-						var sr = ds.FindOne();
+						SearchResult sr;
+						using (ds.SearchRoot)
+						using (ds)
+						{
+							sr = ds.FindOne();
+						}
 						if (sr != null)
 						{   //found user within group
 							SearcherCache.Instance.Put(p, null, TimeSpan.FromMinutes(60));
