@@ -331,6 +331,8 @@ namespace ConfigurationAgent.ServiceManagement
                                 // Check for reload config
                                 if (_configChangedEvent.WaitOne(0))
                                 {
+                                    // Raise the signal again so the next wait sees the change at once.
+                                    _configChangedEvent.Set();
                                     configChanged = true;
                                     break;
                                 }
