@@ -208,8 +208,8 @@ namespace ConfigurationAgent.ServiceManagement
         }
 
         /// <summary>
-        /// Does nothing when the current service account already matches, ignoring case. A null
-        /// current account is compared as "". Otherwise the account is resolved to a SID, which
+        /// Only sets the password when the current service account already matches, ignoring case.
+        /// A null current account is compared as "". Otherwise the account is resolved to a SID, which
         /// throws if it cannot be resolved. It is given the logon right and folder access, the
         /// account is set, and the service restarts only if it is running.
         /// </summary>
@@ -245,6 +245,10 @@ namespace ConfigurationAgent.ServiceManagement
                     RestartMonitoring();
                 }
             }
+            else
+            {
+                ServiceUtil.SetAccount(ServiceName, newCredential.UserName, newCredential.Password);
+            }
         }
 
         /// <summary>
@@ -269,7 +273,8 @@ namespace ConfigurationAgent.ServiceManagement
             //Remove child directories (parent dir permissions will be inherited)
             var inheritedDirectories = directories
                 .SelectMany(f1 => directories, (f1, f2) => new {f1, f2})
-                .Where(c => c.f1.Length > c.f2.Length && c.f1.StartsWith(c.f2, StringComparison.InvariantCultureIgnoreCase))
+                .Where(c => c.f1.Length > c.f2.Length && c.f1.StartsWith(c.f2, StringComparison.InvariantCultureIgnoreCase)
+                            && (c.f2.EndsWith(Path.DirectorySeparatorChar.ToString()) || c.f1[c.f2.Length] == Path.DirectorySeparatorChar))
                 .Select(c => c.f1);
 
             foreach (var directory in directories.Except(inheritedDirectories))
