@@ -132,9 +132,11 @@ namespace ConfigurationAgent.ServiceManagement {
         public static void ChangeServiceCredentials(NetworkCredential newCredential, ConfigFile configFile) {
             Arg.IsNotNull(newCredential, "newCredential");
 
-            // Nothing to do if the service already runs as this user, compared without case.
-            if ((ServiceUtil.GetAccount(ServiceName) ?? "").EqualsNoCase(newCredential.UserName))
+            // If the service already runs as this user, compared without case, only the password is set.
+            if ((ServiceUtil.GetAccount(ServiceName) ?? "").EqualsNoCase(newCredential.UserName)) {
+                ServiceUtil.SetAccount(ServiceName, newCredential.UserName, newCredential.Password);
                 return;
+            }
 
             // Resolve user to SID
             Log.Debug("Resolving account '{0}'", newCredential.UserName);
@@ -199,12 +201,12 @@ namespace ConfigurationAgent.ServiceManagement {
                 .Distinct(StringComparer.InvariantCultureIgnoreCase)
                 .ToList();
 
-            // Folders that start with another listed folder are treated as nested and skipped,
+            // Folders that lie inside another listed folder are treated as nested and skipped,
             // since inherited rights cover them; e.g. C:\Logs\Bulk is dropped when C:\Logs is
             // listed.
             var parents = from f1 in directories
                           from f2 in directories
-                          where f1.Length > f2.Length && f1.StartsWith(f2, StringComparison.InvariantCultureIgnoreCase)
+                          where f1.Length > f2.Length && f1.StartsWith(f2.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase)
                           select f1;
 
             foreach (var dir in directories.Except(parents)) {
