@@ -39,9 +39,9 @@ namespace SharePointMonitor
                     return i;
                 }
             }
-            // The live method is "GetByID" with upper-case D, unlike the "Id" property used in the
+            // The live method is "GetById", with the same casing as the "Id" property used in the
             // loop above.
-            var SPRole = _SPRoleDefinitionCollection.GetType().GetMethod("GetByID", new System.Type[] { typeof(int) }).Invoke(_SPRoleDefinitionCollection, new object[] { roleId });
+            var SPRole = _SPRoleDefinitionCollection.GetType().GetMethod("GetById", new System.Type[] { typeof(int) }).Invoke(_SPRoleDefinitionCollection, new object[] { roleId });
             if (SPRole == null) return null;
             return new SP_RoleDefinition(SPRole);
         }

@@ -208,7 +208,7 @@ namespace Microsoft.SharePoint
     public class SPRoleDefinitionCollection : SPBaseCollection<SPRoleDefinition>
     {
         internal SPRoleDefinitionCollection(IEnumerable<NamedData> roles) : base(roles.Select(r => new SPRoleDefinition(r))) { }
-        public SPRoleDefinition GetByID(int id) { return Items.FirstOrDefault(r => r.Id == id); }
+        public SPRoleDefinition GetById(int id) { return Items.FirstOrDefault(r => r.Id == id); }
     }
 
     public class SPAuditQuery
