@@ -22,7 +22,10 @@ namespace SharePointMonitor
                 var sid = SP_Utils.GetPropValue(_user, "Sid");
                 //sometimes sid is blank, so use UserId.NameId in that case instead.
                 if (sid == null || (string)sid == string.Empty)
-                    return UserId.NameId;
+                {
+                    var userId = UserId;
+                    return userId == null ? (string)sid : userId.NameId;
+                }
                 return (string)sid;
             }
         }
