@@ -390,8 +390,11 @@ namespace SharePointMonitor
             }
             if (e.EventType == SPAuditEventType.ItemVersionDelete)
             {
-                var val = e.SiteUrl + "/" + GetTagValue("NewName", e.EventData);
-                return string.Format("Item moved, new path: {0}", val);
+                var major = GetTagValue("Major", e.EventData);
+                var minor = GetTagValue("Minor", e.EventData);
+                return major == string.Empty
+                    ? "A version of the item is deleted."
+                    : string.Format("A version of the item is deleted. The deleted version: {0}.{1}", major, minor);
             }
             if (e.EventType == SPAuditEventType.SecureObject)
             {
