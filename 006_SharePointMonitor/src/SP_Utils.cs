@@ -126,10 +126,13 @@ namespace SharePointMonitor
         {
             // Longest names first, so a nested web such as "a/b" is matched before its parent "a"
             // for a location like "a/b/doc.docx".
-            var versions = (from webname in site.AllWebs.Names
+            var webs = site.AllWebs;
+            var versions = (from webname in webs.Names
                             where !string.IsNullOrEmpty(webname)
                             select webname.ToLower()).OrderByDescending(n => n.Length)
                             .ToArray();
+            foreach (var web in webs)
+                web.Dispose();
 
             docLocation = (docLocation ?? string.Empty).ToLower();
 

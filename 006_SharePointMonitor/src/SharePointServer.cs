@@ -176,8 +176,9 @@ namespace SharePointMonitor
         }
 
         /// <summary>
-        /// Every site is disposed in finally, including when caching or reading throws. Once the
-        /// first web fills a site's caches, HasSite stops the later webs from reloading them.
+        /// Every site is disposed in finally, including when caching or reading throws, and every
+        /// web once read. Once the first web fills a site's caches, HasSite stops the later webs
+        /// from reloading them.
         /// </summary>
         void IterateBySites(SP_WebApplication webApp, DateTime rangeStart, DateTime rangeEnd)
         {
@@ -188,6 +189,7 @@ namespace SharePointMonitor
                     if (!IsTest)
                     {
                         foreach (var web in site.AllWebs)
+                        using (web)
                         {
                             if (!SPCacheUsers.Instance.HasSite(site.ID))
                             {
