@@ -260,7 +260,7 @@ namespace IBM.Selnetec.Installer
 			
 			if (textBoxScriptPath.Text != "")
 			{
-				if (InvalidPath(textBoxScriptPath.Text))
+				if (textBoxScriptPath.Text.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
 				{
 					errorProvider.SetError(labelScriptPath, rm.GetString("InvalidPath"));
 					error = true;
