@@ -298,7 +298,7 @@ namespace IBM.Selnetec.Interop
         Block = Terminating | 0x1,
         Permit = Terminating | 0x2,
         CalloutTerminating = Terminating | Callout | 0x3,
-        CalloutInspection = Terminating | Callout | 0x4,
+        CalloutInspection = NonTerminating | Callout | 0x4,
         /// <summary>
         /// CalloutUnknown lacks the Terminating bit, while None and NoneNoMatch have no category
         /// bits at all.
