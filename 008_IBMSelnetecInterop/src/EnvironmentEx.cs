@@ -493,7 +493,7 @@ namespace IBM.Selnetec.Interop
 		/// <param name="_privilegeName">"SeXxxx" string</param>
 		public static void DisablePrivilege(string _privilegeName)
 		{
-			AdjustPrivileges(new string[] { _privilegeName }, PrivilegeAttribute.Removed);
+			AdjustPrivileges(new string[] { _privilegeName }, (PrivilegeAttribute)0);
 		}
 
 		/// <summary>
@@ -505,7 +505,7 @@ namespace IBM.Selnetec.Interop
 		/// <param name="_privilegeNames">Array of "SeXxxx" strings</param>
 		public static void DisablePrivileges(string[] _privilegeNames)
 		{
-			AdjustPrivileges(_privilegeNames, PrivilegeAttribute.Removed);
+			AdjustPrivileges(_privilegeNames, (PrivilegeAttribute)0);
 		}
 
 		/// <summary>
@@ -561,7 +561,7 @@ namespace IBM.Selnetec.Interop
 		/// </summary>
 		/// <param name="privilegeNames">Array of privilege names as strings</param>
 		/// <param name="adjustment"><see cref="PrivilegeAttribute.Enabled"/> to enable, 
-		/// <see cref="PrivilegeAttribute.Removed"/> to disable.</param>
+		/// 0 to disable.</param>
 		private static void AdjustPrivileges(string[] privilegeNames, PrivilegeAttribute adjustment)
 		{
 			// Create an array of unpopulated SE_PRIVILEGE[] LUIDs

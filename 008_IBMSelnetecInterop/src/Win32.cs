@@ -622,10 +622,10 @@ namespace IBM.Selnetec.Interop
 
                 // The previous state is not requested, so a null pointer is passed and the
                 // returned size is ignored. A true result can still mean some privileges were not
-                // assigned; only a false result is treated as failure here.
+                // assigned; that is a failure too.
                 bool ret = AdjustTokenPrivileges(tokenHandle, disableAll, newState, newSize, IntPtr.Zero, out unused);
 
-                if (!ret)
+                if (!ret || Marshal.GetLastWin32Error() == 1300) // ERROR_NOT_ALL_ASSIGNED
                     throw new Win32Exception();
             }
             finally
