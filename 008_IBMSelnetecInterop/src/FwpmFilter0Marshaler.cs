@@ -303,7 +303,7 @@ namespace IBM.Selnetec.Interop
                     Marshal.WriteIntPtr(cur, scratchPtr);
                     break;
                 case FwpDataType.INT8: // sbyte
-                    Marshal.WriteByte(cur, (byte)value.DataObject);
+                    Marshal.WriteByte(cur, (byte)(sbyte)value.DataObject);
                     break;
                 case FwpDataType.INT16: // Int16
                     Marshal.WriteInt16(cur, (short)value.DataObject);
@@ -329,8 +329,8 @@ namespace IBM.Selnetec.Interop
                     Marshal.WriteIntPtr(cur, scratchPtr);
                     break;
                 case FwpDataType.ByteArray16: // byte[]
-                    scratchPtr = Marshal.AllocHGlobal(Marshal.SizeOf(new byte[16]));
-                    Marshal.StructureToPtr((byte[])value.DataObject, scratchPtr, false);
+                    scratchPtr = Marshal.AllocHGlobal(16);
+                    Marshal.Copy((byte[])value.DataObject, 0, scratchPtr, 16);
                     Marshal.WriteIntPtr(cur, scratchPtr);
                     break;
                 case FwpDataType.ByteBlob: // FwpByteBlob
@@ -372,8 +372,8 @@ namespace IBM.Selnetec.Interop
                     Marshal.WriteIntPtr(cur, scratchPtr);
                     break;
                 case FwpDataType.ByteArray6: // byte[]
-                    scratchPtr = Marshal.AllocHGlobal(Marshal.SizeOf(new byte[6]));
-                    Marshal.StructureToPtr((byte[])value.DataObject, scratchPtr, false);
+                    scratchPtr = Marshal.AllocHGlobal(6);
+                    Marshal.Copy((byte[])value.DataObject, 0, scratchPtr, 6);
                     Marshal.WriteIntPtr(cur, scratchPtr);
                     break;
                 case FwpDataType.V4AddrMask: // FwpV4AddrAndMask
@@ -553,7 +553,7 @@ namespace IBM.Selnetec.Interop
                     Marshal.WriteIntPtr(cur, scratchPtr);
                     break;
                 case FwpDataType.INT8: // sbyte
-                    Marshal.WriteByte(cur, (byte)value.DataObject);
+                    Marshal.WriteByte(cur, (byte)(sbyte)value.DataObject);
                     break;
                 case FwpDataType.INT16: // Int16
                     Marshal.WriteInt16(cur, (short)value.DataObject);
@@ -577,8 +577,8 @@ namespace IBM.Selnetec.Interop
                     Marshal.WriteIntPtr(cur, scratchPtr);
                     break;
                 case FwpDataType.ByteArray16: // byte[]
-                    scratchPtr = Marshal.AllocHGlobal(Marshal.SizeOf(new byte[16]));
-                    Marshal.StructureToPtr((byte[])value.DataObject, scratchPtr, false);
+                    scratchPtr = Marshal.AllocHGlobal(16);
+                    Marshal.Copy((byte[])value.DataObject, 0, scratchPtr, 16);
                     Marshal.WriteIntPtr(cur, scratchPtr);
                     break;
                 case FwpDataType.ByteBlob: // FwpByteBlob
@@ -613,8 +613,8 @@ namespace IBM.Selnetec.Interop
                     Marshal.WriteIntPtr(cur, scratchPtr);
                     break;
                 case FwpDataType.ByteArray6: // byte[]
-                    scratchPtr = Marshal.AllocHGlobal(Marshal.SizeOf(new byte[6]));
-                    Marshal.StructureToPtr((byte[])value.DataObject, scratchPtr, false);
+                    scratchPtr = Marshal.AllocHGlobal(6);
+                    Marshal.Copy((byte[])value.DataObject, 0, scratchPtr, 6);
                     Marshal.WriteIntPtr(cur, scratchPtr);
                     break;
                 default:
