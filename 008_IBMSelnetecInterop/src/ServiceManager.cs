@@ -14,7 +14,7 @@ public class ServiceManager : IDisposable
     public ServiceManager(string _serviceName, bool readOnly = false)
     {
         serviceName = _serviceName;
-        scmHandle = Win32.OpenSCManagerW(null, null, ServiceManagerRights.AllAccess);
+        scmHandle = Win32.OpenSCManagerW(null, null, readOnly ? ServiceManagerRights.Connect : ServiceManagerRights.AllAccess);
         if (scmHandle.IsValid) {
             // Read-only mode requests only the query rights needed by the reads below.
             ServiceRights     access = readOnly ? ServiceRights.QueryConfig | ServiceRights.QueryStatus : ServiceRights.AllAccess;
@@ -110,7 +110,7 @@ public class ServiceManager : IDisposable
 
     public uint Tag
     {
-        get { return tagId.Id; }
+        get { return tagId == null ? 0 : tagId.Id; }
     }
 
     public string[] Dependencies
