@@ -154,7 +154,7 @@ namespace MonitorService.Model
             _iniFileObserver.Dispose();
         }
 
-        private readonly ReaderWriterLockSlim _lock = new ReaderWriterLockSlim();
+        private readonly ReaderWriterLockSlim _lock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
 
         private ReadOnlyCollection<StorageDevice> _storageDevices = null;
         private AgentSettings _agentSettings;
