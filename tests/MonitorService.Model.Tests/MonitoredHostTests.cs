@@ -67,6 +67,9 @@ namespace MonitorService.Model.Tests
                 Assert.Equal(FilterResult.ReportEvent, filters.Evaluate(Event(@"\data\other.txt")));
                 Assert.Equal(FilterResult.IgnoreEvent, filters.Evaluate(Event(@"C:\other\report.docx")));
                 Assert.Equal(FilterResult.IgnoreEvent, filters.Evaluate(Event(@"C:\data\private\x.txt")));
+                // Folder names count whole: a sibling that only begins with a listed name is not under it.
+                Assert.Equal(FilterResult.ReportEvent, filters.Evaluate(Event(@"C:\data\privateer\x.txt")));
+                Assert.Equal(FilterResult.IgnoreEvent, filters.Evaluate(Event(@"C:\database\x.txt")));
                 Assert.Equal(FilterResult.IgnoreEvent, filters.Evaluate(Event(@"C:\data\x.txt", user: "S-1-5-18")));
                 Assert.Equal(FilterResult.IgnoreEvent, filters.Evaluate(Event(@"C:\data\song.MP3")));
                 Assert.Equal(FilterResult.IgnoreEvent, filters.Evaluate(Event(@"C:\data\disk.iso")));

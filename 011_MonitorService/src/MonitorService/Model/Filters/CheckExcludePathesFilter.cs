@@ -44,8 +44,10 @@ namespace MonitorService.Model.Filters
                 // separator match.
                 var tmp = exPath.Replace('/', '\\');
                 pathUpperCase = pathUpperCase.Replace('/', '\\');
-                // A plain prefix test: excluding "\\DATA" also drops "\\DATABASE\\X".
-                if (pathUpperCase.CutLeadingCFromFilePath().StartsWith(tmp.CutLeadingCFromFilePath()))
+                // A prefix test on whole folder names: excluding "\\DATA" drops "\\DATA\\X" but not "\\DATABASE\\X".
+                var p = pathUpperCase.CutLeadingCFromFilePath();
+                var x = tmp.CutLeadingCFromFilePath();
+                if (p == x || p.StartsWith(x.Length == 0 || x.EndsWith("\\") ? x : x + "\\"))
                     return FilterResult.IgnoreEvent;
             }
             return FilterResult.ReportEvent;

@@ -62,7 +62,10 @@ namespace MonitorService.Model.Filters
                     var tmp = inPath.Replace('/', '\\');
                     pathUpperCase = pathUpperCase.Replace('/', '\\');
                     Log.Trace("Check {0} with {1}. {2} with {3}", pathUpperCase, tmp, pathUpperCase.CutLeadingCFromFilePath(), tmp.CutLeadingCFromFilePath());
-                    if (pathUpperCase.CutLeadingCFromFilePath().StartsWith(tmp.CutLeadingCFromFilePath()))
+                    // A prefix test on whole folder names: including "\\DATA" reports "\\DATA\\X" but not "\\DATABASE\\X".
+                    var p = pathUpperCase.CutLeadingCFromFilePath();
+                    var x = tmp.CutLeadingCFromFilePath();
+                    if (p == x || p.StartsWith(x.Length == 0 || x.EndsWith("\\") ? x : x + "\\"))
                         return FilterResult.ReportEvent;
                 }
             }
