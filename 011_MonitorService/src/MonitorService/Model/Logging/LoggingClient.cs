@@ -334,19 +334,22 @@ namespace MonitorService.Model.Logging
         /// </summary>
         private void EnsureLogThreadStarted()
         {
-            if (_thread == null || !_thread.IsAlive)
+            lock (_sync)
             {
-                if (_thread == null)
+                if (_thread == null || !_thread.IsAlive)
                 {
-                    Log.Trace("Logging thread was not started");
+                    if (_thread == null)
+                    {
+                        Log.Trace("Logging thread was not started");
+                    }
+                    else if (!_thread.IsAlive)
+                    {
+                        Log.Trace("Logging thread is not alive");
+                    }
+                    _thread = new Thread(() => run());
+                    _thread.Name = _logPrefix;
+                    _thread.Start();
                 }
-                else if (!_thread.IsAlive)
-                {
-                    Log.Trace("Logging thread is not alive");
-                }
-                _thread = new Thread(() => run());
-                _thread.Name = _logPrefix;
-                _thread.Start();
             }
         }
 
