@@ -38,7 +38,7 @@ namespace NasuniMonitor.Tests
             {
                 { "HOST", "127.0.0.1" }, { "ID", "1" }, { "LOGIN_USERNAME", "key" }, { "LOGIN_PASSWORD", "secret" },
                 { "API_PROTOCOL", "HttpsIgnoreCertificateErrors" }, { "AMQP_PORT", FreePort().ToString() },
-                { "EXCPATH", @"C:\vol1\tmp" }
+                { "EXCPATH", @"C:\vol1\tmp;C:\vol1\old\vol1" }
             })
                 ini.SetValue("NASUNI1", pair.Key, pair.Value);
             var host = MonitoredHost.CreateFromIniFile("NASUNI1", ini);
@@ -54,6 +54,9 @@ namespace NasuniMonitor.Tests
                 var thread = new Thread(() => monitor.Monitor(this, cancel));
                 thread.Start();
                 var published = filer.WaitForLine("AMQP: closed");
+                // The first volume's auditing as the plug-in set it up; stopping replaces it.
+                Assert.True(filer.WaitForLine("POST /api/volumes/auditing volume=vol-guid-1 enabled=True"));
+                var blacklist = JObject.Parse(filer.State)["auditing"][0]["path_blacklist"].Select(p => (string)p).ToList();
                 cancel.Cancel();
                 thread.Join();
 
@@ -71,6 +74,8 @@ namespace NasuniMonitor.Tests
                     "127.0.0.1:" + (string)state["destinations"][0]["port"]);
                 Assert.Equal(new[] { "vol-guid-1 False", "vol-guid-2 False" },
                     state["auditing"].Select(a => (string)a["volume"] + " " + (string)a["enabled"]));
+                // Only the leading volume name is taken off a path.
+                Assert.Equal(new[] { "/tmp*", "/old/vol1*" }, blacklist);
             }
             finally
             {

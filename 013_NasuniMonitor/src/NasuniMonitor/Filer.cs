@@ -156,11 +156,11 @@ namespace NasuniMonitor
             foreach (var v in volumes)
             {
                 var match = "/" + v.Name;
-                if (value.StartsWith(match))
+                if (value == match || value.StartsWith(match + "/"))
                 {
-                    // Replace removes every occurrence of the match, not only the leading one. A
-                    // volume name that repeats deeper in the path is stripped there as well.
-                    value = value.Replace(match, "");
+                    // Only the leading "/<volume name>" segment is removed. A volume name that
+                    // repeats deeper in the path is kept there.
+                    value = value.Substring(match.Length);
                     break;
                 }
             }
