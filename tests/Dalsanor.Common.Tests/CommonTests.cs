@@ -124,6 +124,7 @@ public class CommonTests
     public void Relative_path_and_string_helpers()
     {
         Assert.Equal(@"..\..\d", RelativePathBuilder.RelativePath(@"\a\b\c\d.txt", @"\a\b\d"));
+        Assert.Equal(@"..\", RelativePathBuilder.RelativePath(@"\a\b\c", @"\a\b"));
         Assert.Throws<ArgumentException>(() => RelativePathBuilder.RelativePath(@"x\a", @"y\a"));
         Assert.Equal("O''Brien", "O'Brien".SafeSqlLiteral());
         Assert.Equal("a%3A%2Fb%25", "a:/b%".EncodeUriReserved());

@@ -53,9 +53,10 @@ namespace Dalsanor.Common.IO
             {
                 relativePath.Append(relativeDirectories[index] + "\\");
             }
-            // The last segment is always appended, so equal paths return their shared last segment
-            // instead of an empty string.
-            relativePath.Append(relativeDirectories[relativeDirectories.Length - 1]);
+            // The last segment is appended unless it is already a common segment reached by the
+            // parent steps, so equal paths return their shared last segment instead of an empty string.
+            if (lastCommonDirectory < relativeDirectories.Length - 1 || relativePath.Length == 0)
+                relativePath.Append(relativeDirectories[relativeDirectories.Length - 1]);
 
             return relativePath.ToString();
         }
