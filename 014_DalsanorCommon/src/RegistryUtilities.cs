@@ -330,9 +330,9 @@ namespace Dalsanor.Common
 
           using(RegistryKey parentKey = GetParentRegistryKeyWKeyName(sourceKeyPath, out outKeyName))
           {
-              // Throws when the new name starts with the old name, in the current culture and
-              // ignoring case, e.g. renaming "abc" to "abcd".
-              if (newSubKeyName.StartsWith(outKeyName, StringComparison.CurrentCultureIgnoreCase))
+              // Throws when the new name lies below the old key, in the current culture and
+              // ignoring case, e.g. renaming "abc" to "abc\\d", and when the path names no key.
+              if (outKeyName.Length == 0 || newSubKeyName.StartsWith(outKeyName + RegistryKeySplitter, StringComparison.CurrentCultureIgnoreCase))
                   throw new ERegistryUtilitiesWarning("RenameSubKey", sourceKeyPath, "New subkey inside target");
               if(createIfNotExist)
               {
