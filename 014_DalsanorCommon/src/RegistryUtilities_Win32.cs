@@ -43,7 +43,8 @@ namespace Dalsanor.Common
           // The value 1 is the SDDL revision the API requires.
           if (Imports.ConvertStringSecurityDescriptorToSecurityDescriptor(sddl, 1U, out pSecurityDescriptor, out securityDescriptorSize) == 0)
             throw new Exception("Failed to read SDDL string");
-          Imports.RegSetKeySecurity(phkResult2, SECURITY_INFORMATION.DACL_SECURITY_INFORMATION, pSecurityDescriptor);
+          if (Imports.RegSetKeySecurity(phkResult2, SECURITY_INFORMATION.DACL_SECURITY_INFORMATION, pSecurityDescriptor) != 0)
+            throw new Exception("Failed to set security on registry key " + keyName);
         }
         finally
         {
