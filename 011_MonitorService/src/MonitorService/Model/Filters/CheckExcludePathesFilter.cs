@@ -45,9 +45,9 @@ namespace MonitorService.Model.Filters
                 var tmp = exPath.Replace('/', '\\');
                 pathUpperCase = pathUpperCase.Replace('/', '\\');
                 // A prefix test on whole folder names: excluding "\\DATA" drops "\\DATA\\X" but not "\\DATABASE\\X".
-                var p = pathUpperCase.CutLeadingCFromFilePath();
-                var x = tmp.CutLeadingCFromFilePath();
-                if (p == x || p.StartsWith(x.Length == 0 || x.EndsWith("\\") ? x : x + "\\"))
+                var eventPath = pathUpperCase.CutLeadingCFromFilePath();
+                var listedPath = tmp.CutLeadingCFromFilePath();
+                if (eventPath == listedPath || eventPath.StartsWith(listedPath.Length == 0 || listedPath.EndsWith("\\") ? listedPath : listedPath + "\\"))
                     return FilterResult.IgnoreEvent;
             }
             return FilterResult.ReportEvent;

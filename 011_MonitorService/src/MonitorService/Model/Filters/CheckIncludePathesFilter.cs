@@ -63,9 +63,9 @@ namespace MonitorService.Model.Filters
                     pathUpperCase = pathUpperCase.Replace('/', '\\');
                     Log.Trace("Check {0} with {1}. {2} with {3}", pathUpperCase, tmp, pathUpperCase.CutLeadingCFromFilePath(), tmp.CutLeadingCFromFilePath());
                     // A prefix test on whole folder names: including "\\DATA" reports "\\DATA\\X" but not "\\DATABASE\\X".
-                    var p = pathUpperCase.CutLeadingCFromFilePath();
-                    var x = tmp.CutLeadingCFromFilePath();
-                    if (p == x || p.StartsWith(x.Length == 0 || x.EndsWith("\\") ? x : x + "\\"))
+                    var eventPath = pathUpperCase.CutLeadingCFromFilePath();
+                    var listedPath = tmp.CutLeadingCFromFilePath();
+                    if (eventPath == listedPath || eventPath.StartsWith(listedPath.Length == 0 || listedPath.EndsWith("\\") ? listedPath : listedPath + "\\"))
                         return FilterResult.ReportEvent;
                 }
             }
