@@ -83,7 +83,7 @@ namespace ConfigurationAgent.Tests
             File.Copy(Path.Combine(bin, "Microsoft.SharePoint.dll"), Path.Combine(location, "ISAPI", "Microsoft.SharePoint.dll"), true);
             File.Copy(Path.Combine(bin, "Microsoft.SharePoint.dll"), Path.Combine(location, "ISAPI\\Microsoft.SharePoint.dll"), true);
             Directory.CreateDirectory(Path.Combine(registry, "win32"));
-            File.WriteAllText(Path.Combine(registry, "win32", "users"), "SYSTEM\tsecret\t1\t513\tSharePoint farm account\t\t\n");
+            File.WriteAllText(Path.Combine(registry, "win32", "users"), "SYSTEM\tse\"cret\t1\t513\tSharePoint farm account\t\t\n");
             Environment.SetEnvironmentVariable("SHAREPOINT_STANDIN_DATA", AgentFixture.FindRepoFile("stubs/SharePoint/farm.xml"));
 
             // The test runs the monitor found beside the agent's program, so it takes the agent
@@ -95,7 +95,8 @@ namespace ConfigurationAgent.Tests
                 var second = _fixture.StartAgentService(agent, name, "root");
                 try
                 {
-                    var result = second.TestSharePoint("http://sp.local", @"NT AUTHORITY\SYSTEM", "secret");
+                    // A quote in the password reaches the monitor's command line as part of the password.
+                    var result = second.TestSharePoint("http://sp.local", @"NT AUTHORITY\SYSTEM", "se\"cret");
                     Assert.True(result.Successful, result.Message);
                     Assert.StartsWith("SharePoint 2016 (16.0", result.Version);
 

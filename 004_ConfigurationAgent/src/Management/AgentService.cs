@@ -582,7 +582,8 @@ namespace ConfigurationAgent.Management
                 }
 
                 string output = ProcessUtil.LaunchCommand(sharePointMonitorFilePath +
-                    string.Format(@" /c --test=1 --assembly={0} ""--UserName={1}"" ""--Password={2}"" ""--URLs={3}""", sharePointDllFileName, credentials.FullName, credentials.Password, urls), credentials.Domain, credentials.UserName, credentials.Password); 
+                    string.Format(@" /c --test=1 --assembly={0} {1} {2} {3}", sharePointDllFileName,
+                    ServiceUtil.Quote("--UserName=" + credentials.FullName), ServiceUtil.Quote("--Password=" + credentials.Password), ServiceUtil.Quote("--URLs=" + urls)), credentials.Domain, credentials.UserName, credentials.Password); 
 
                 string xml = GetXmlfromOutput(output);
                 if (string.IsNullOrEmpty(xml))
