@@ -26,6 +26,8 @@ namespace IsilonAudit.Tests
                 Assert.Equal(0, r.ExitCode);
                 Assert.Contains("Storage cluster name:          cluster1", r.Out);
                 Assert.Contains("Audited zones:                 System", r.Out);
+                // The cluster's certificate check is the client's own, not the whole process's.
+                Assert.Null(System.Net.ServicePointManager.ServerCertificateValidationCallback);
             }
         }
 

@@ -30,8 +30,6 @@ namespace IsilonAudit
         static OneFsClient()
         {
             UserAgent = Branding.Strings.CelerraServiceOneFsClientName + "/" + new AssemblyName(Assembly.GetExecutingAssembly().FullName).Version;
-
-            ServicePointManager.ServerCertificateValidationCallback += ValidateCertificate;
         }
 
         /// <summary>
@@ -155,12 +153,13 @@ namespace IsilonAudit
                 Authenticator = new HttpBasicAuthenticator(_userName, _password),
                 Timeout = (int)TimeSpan.FromMilliseconds(Config.Get<int>("RequestTimeoutMsec", 30000)).TotalMilliseconds,
                 FollowRedirects = true,
-                UserAgent = Config.Get("UserAgent", UserAgent)
+                UserAgent = Config.Get("UserAgent", UserAgent),
+                RemoteCertificateValidationCallback = ValidateCertificate
             };
         }
 
         /// <summary>
-        /// Manual certificate validation callback. A certificate with errors is accepted only if both its issuer and subject mention Isilon.
+        /// Manual certificate validation callback of the cluster's requests. A certificate with errors is accepted only if both its issuer and subject mention Isilon.
         /// </summary>
         private static bool ValidateCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
