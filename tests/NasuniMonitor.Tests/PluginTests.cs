@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Threading;
 using Microsoft.Win32;
@@ -38,7 +39,7 @@ namespace NasuniMonitor.Tests
             {
                 { "HOST", "127.0.0.1" }, { "ID", "1" }, { "LOGIN_USERNAME", "key" }, { "LOGIN_PASSWORD", "secret" },
                 { "API_PROTOCOL", "HttpsIgnoreCertificateErrors" }, { "AMQP_PORT", FreePort().ToString() },
-                { "EXCPATH", @"C:\vol1\tmp;C:\vol1\old\vol1" }
+                { "EXCPATH", @"C:\vol1\tmp;C:\vol1\old\vol1" }, { "REPORT_UNC_PATH", "True" }
             })
                 ini.SetValue("NASUNI1", pair.Key, pair.Value);
             var host = MonitoredHost.CreateFromIniFile("NASUNI1", ini);
@@ -57,15 +58,18 @@ namespace NasuniMonitor.Tests
                 // The first volume's auditing as the plug-in set it up; stopping replaces it.
                 Assert.True(filer.WaitForLine("POST /api/volumes/auditing volume=vol-guid-1 enabled=True"));
                 var blacklist = JObject.Parse(filer.State)["auditing"][0]["path_blacklist"].Select(p => (string)p).ToList();
+                // Certificate errors are let through for the filer's requests only.
+                Assert.False(ServicePointManager.ServerCertificateValidationCallback(new object(), null, null, SslPolicyErrors.RemoteCertificateChainErrors));
                 cancel.Cancel();
                 thread.Join();
 
                 Assert.True(published, "the stand-in's events were not all acknowledged");
-                // The write under C:\vol1\tmp (EXCPATH) and the event of a volume the filer does not list are dropped.
+                // The write under C:\vol1\tmp (EXCPATH) and the event of a volume the filer does not list are dropped;
+                // a CIFS path's UNC form is built from the host and the volume's share.
                 Assert.Equal(new[]
                 {
-                    "20261213T100001\t127.0.0.1\tS-1-5-21-1-2-3-1001\tAdd\tFILE\tC:\\vol1\\docs\\report.txt\t\t10.0.0.5\t\t\t\t\tCIFS\t\t\tvol-guid-1\t\t",
-                    "20261213T100002\t127.0.0.1\tS-1-5-21-1-2-3-1001\tRename\tFILE\tC:\\vol1\\docs\\report.txt\tC:\\vol1\\docs\\final.txt\t10.0.0.5\t\t\t\t\tCIFS\t\t\tvol-guid-1\t\t",
+                    "20261213T100001\t127.0.0.1\tS-1-5-21-1-2-3-1001\tAdd\tFILE\tC:\\vol1\\docs\\report.txt\t\t10.0.0.5\t\t\t\t\tCIFS\t\\\\127.0.0.1\\share1\\docs\\report.txt\t\tvol-guid-1\tshare1\t",
+                    "20261213T100002\t127.0.0.1\tS-1-5-21-1-2-3-1001\tRename\tFILE\tC:\\vol1\\docs\\report.txt\tC:\\vol1\\docs\\final.txt\t10.0.0.5\t\t\t\t\tCIFS\t\\\\127.0.0.1\\share1\\docs\\report.txt\t\\\\127.0.0.1\\share1\\docs\\final.txt\tvol-guid-1\tshare1\t",
                     "20261213T100004\t127.0.0.1\tS-1-5-21-1-2-3-1003\tDelete\tFOLD\tC:\\mnt\\vol-guid-2\\now\\old\t\t10.0.0.7\t\t\t\t\tNFS\t\t\tvol-guid-2\t\t"
                 }, output.Lines);
 
@@ -116,7 +120,7 @@ namespace NasuniMonitor.Tests
             public OutputType OutputType { get { return OutputType.TsvFile; } }
             public string SubstitutiveHostName { get { return ""; } }
             public bool AddCToPaths { get { return true; } }
-            public bool ReportUncPaths { get { return false; } }
+            public bool ReportUncPaths { get { return true; } }
             public IParamsDictionary Parameters { get { return null; } }
             public IFilters Filters { get; set; }
             public LogFileMask ActiveMask { get { return LogFileMask.BulkLogFile; } }

@@ -479,7 +479,7 @@ namespace NasuniMonitor
                     if (p == MonitorService.Model.Protocol.CIFS)
                     {
                         share = item.Value.Name;
-                        return HostName + @":/" + item.Value.VolumeName + path;
+                        return (@"\\" + HostName + @"\" + share + path).Replace("/", @"\");
                     }
                 }
             }

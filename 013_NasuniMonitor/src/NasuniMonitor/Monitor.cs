@@ -112,7 +112,9 @@ namespace NasuniMonitor
             X509Chain chain,
             SslPolicyErrors sslPolicyErrors)
         {
-            return true;
+            // Only the filers' requests, which carry the host id header, skip the validation.
+            var request = sender as HttpWebRequest;
+            return sslPolicyErrors == SslPolicyErrors.None || request != null && request.Headers[Settings.HEADER_HOST_ID] != null;
         }
 
         private bool CustomValidation(
