@@ -249,8 +249,8 @@ namespace Dalsanor.Common
         }
 
         /// <summary>
-        /// Returns the hive key itself when the subkey is empty; callers that dispose the result
-        /// then close a cached hive handle. Subkeys open writable, and are null when missing.
+        /// Returns a new handle to the hive when the subkey is empty, so callers that dispose the
+        /// result leave the cached hive handle open. Subkeys open writable, and are null when missing.
         /// </summary>
         private RegistryKey GetRegistryKey(string inHiveName, string inSubkeyPath)
         {
@@ -261,7 +261,7 @@ namespace Dalsanor.Common
             }
             if (string.IsNullOrEmpty(inSubkeyPath))
             {
-                return registryHiveByName;
+                return registryHiveByName.OpenSubKey(string.Empty, true);
             }
             // Opens the subkey in the specified view, if this.View is specified
             if (this.View == RegistryView.Default)
