@@ -59,6 +59,11 @@ namespace ConfigurationAgent.Tests
                 Line("2026-11-10T10:03:00", User1, Operation.Read, "/share/docs/d.txt"),
                 Line("2026-11-10T10:04:00", User1, Operation.Delete, "/share/docs/f.txt")
             });
+            // A log started at a given time of the day carries the time after the date.
+            File.WriteAllLines(Path.Combine(logs1, "unity20261110_120000.tsv"), new[]
+            {
+                Line("2026-11-10T12:00:00", User1, Operation.Add, "/share/docs/g.txt")
+            });
             File.WriteAllLines(Path.Combine(logs1, "unity20261111.tsv"), new[]
             {
                 Line("2026-11-11T10:00:00", User1, Operation.Delete, "/share/docs/e.txt")

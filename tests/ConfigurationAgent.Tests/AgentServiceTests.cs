@@ -42,8 +42,8 @@ namespace ConfigurationAgent.Tests
                 // Enough free space, a reachable archive, Unity devices only.
                 Assert.Empty(status.Warnings);
 
-                // LogStatistics counts the three TSV files of UNITY1.
-                AgentFixture.WaitUntil(() => agent.GetStatus().Counters.Any(c => c.DeviceName == "UNITY1" && c.FilesCount == 3));
+                // LogStatistics counts the four TSV files of UNITY1.
+                AgentFixture.WaitUntil(() => agent.GetStatus().Counters.Any(c => c.DeviceName == "UNITY1" && c.FilesCount == 4));
             }
             finally
             {

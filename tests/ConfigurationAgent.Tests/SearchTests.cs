@@ -44,7 +44,8 @@ namespace ConfigurationAgent.Tests
                 Assert.Equal(new[]
                 {
                     AgentFixture.Line("2026-11-10T10:00:00", AgentFixture.User1, Operation.Add, "/share/docs/a.txt"),
-                    AgentFixture.Line("2026-11-10T10:04:00", AgentFixture.User1, Operation.Delete, "/share/docs/f.txt")
+                    AgentFixture.Line("2026-11-10T10:04:00", AgentFixture.User1, Operation.Delete, "/share/docs/f.txt"),
+                    AgentFixture.Line("2026-11-10T12:00:00", AgentFixture.User1, Operation.Add, "/share/docs/g.txt")
                 }, callback.Lines.OrderBy(l => l));
             }
             finally

@@ -17,10 +17,10 @@ namespace ConfigurationAgent.Model
     internal struct LogFileInfo
     {
         /// <summary>
-        /// Takes the eight digits just before ".tsv" or ".tsv.zip", for example
-        /// "bulk20240105.tsv.zip" gives "20240105".
+        /// Takes the eight date digits before ".tsv" or ".tsv.zip", with or without a "_HHmmss" time
+        /// after them, for example "bulk20240105.tsv.zip" and "bulk20240105_093000.tsv" give "20240105".
         /// </summary>
-        private static readonly Regex LogDateRegex = new Regex(@".+([0-9]{8})\.tsv(\.zip)?$",
+        private static readonly Regex LogDateRegex = new Regex(@".+([0-9]{8})(_[0-9]{6})?\.tsv(\.zip)?$",
             RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.Singleline);
 
         public StorageDevice Device;
@@ -177,9 +177,9 @@ namespace ConfigurationAgent.Model
             // listed.
             using (WNetConnection.Connect(user, password))
             {
-                try
+                foreach (StorageDevice device in devices)
                 {
-                    foreach (StorageDevice device in devices)
+                    try
                     {
                         // A device without a bulk log has no archive file; skipping it keeps the
                         // archives of the devices after it.
@@ -219,11 +219,11 @@ namespace ConfigurationAgent.Model
                         }
                         else Log.Trace("TraverseArchive: The Directory not Exists {0}", applicationPath);
                     }
-                }
-                catch (Exception ex)
-                {
-                    result = ex.Message;
-                    Log.Debug("TraverseArchive: {0}", result);
+                    catch (Exception ex)
+                    {
+                        result = ex.Message;
+                        Log.Error("TraverseArchive: {0}", result);
+                    }
                 }
             }
             return archive;
